@@ -141,7 +141,7 @@ namespace Telvovio.WsDms.Engine
             return Create(sUserName, cfg);
         }
 
-        public static GCurrentConfig Create(string sUserName)
+        public static GCurrentConfig Create(string sUserName = null)
         {
             GCurrentConfig cc = new GCurrentConfig();
             GMainWsdmsConfig cfg = new GMainWsdmsConfig();
