@@ -1784,7 +1784,9 @@ namespace Telvovio.WsDms.Engine
 
             if (Directory.Exists(TraceFile))
             {
-                filenames = System.IO.Directory.GetFiles(TraceFile);
+                // soubory GTrace a GLog jsou v podslozkach, jmena relativne k TracePath jako u GetTraceFileSegment
+                filenames = System.IO.Directory.GetFiles(TraceFile, "*", SearchOption.AllDirectories);
+                for (int i = 0; i < filenames.Length; i++) filenames[i] = filenames[i].Substring(AddBSlash(TraceFile).Length);
 
             }
 

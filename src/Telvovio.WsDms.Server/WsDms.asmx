@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" Class="Telvovio.WsDms.Server.WsDms, Telvovio.WsDms.Server" %>
