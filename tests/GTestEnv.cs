@@ -1,7 +1,13 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using System.Threading;
 using System.Web;
+using System.Web.Hosting;
+using System.Xml;
 using Telvovio.WsDms.Common;
 using Telvovio.WsDms.Engine;
 using Xunit;
@@ -30,7 +36,6 @@ namespace Telvovio.WsDms.Tests
             Set("alice", "UserPassword", "heslo", "Running", "TRUE", "PlainAuthorizationEnabled", "TRUE", "UserRootPath", Path.Combine(Folder, "data", "alice"),
                 "UR_DirCreate", "TRUE", "UR_DirDelete", "TRUE", "UR_DirMove", "TRUE", "UR_FileDelete", "TRUE", "UR_FileDownload", "TRUE", "UR_FileMove", "TRUE", "UR_FileUpload", "TRUE");
             Environment.SetEnvironmentVariable(GMainWsdmsConfig.C_CONFIGENVNAME, Config.ConfigFileFullName);
-            HttpContext.Current = Context;
         }
 
         /// <summary>
@@ -50,6 +55,37 @@ namespace Telvovio.WsDms.Tests
             string sTicket, sErrText;
             Assert.True(GWsDmsProcessor.WsConnectPlain(Application, Context, sUser, sPassword, out sTicket, out sErrText), sErrText);
             return sTicket;
+        }
+
+        /// <summary>
+        /// Cesta v korenove slozce uzivatele alice
+        /// </summary>
+        public string AlicePath(params string[] aParts)
+        {
+            return Path.Combine(Folder, "data", "alice", Path.Combine(aParts));
+        }
+
+        public string Upload(string sTicket, string sPathName, string sFileName, string sContent)
+        {
+            string sCrc, sErrText;
+            Assert.True(GWsDmsProcessor.WsCompleteUploadCRC(Application, Context, sTicket, sPathName, sFileName, sContent.Length, false,
+                new DateTime(2026, 1, 2), new DateTime(2026, 1, 3), Encoding.ASCII.GetBytes(sContent), out sCrc, out sErrText), sErrText);
+            return sCrc;
+        }
+
+        /// <summary>
+        /// Uzivatel "cert" prihlasovany certifikatem user.pfx
+        /// </summary>
+        public X509Certificate2 AddCertUser()
+        {
+            X509Certificate2 oCert = LoadCert("user.pfx");
+            Directory.CreateDirectory(Path.Combine(Folder, "data", "cert"));
+            Set("cert", "Running", "TRUE", "PlainAuthorizationEnabled", "FALSE", "UserRootPath", Path.Combine(Folder, "data", "cert"), "UR_FileUpload", "TRUE");
+            XmlElement oCertDef = (XmlElement)Config.GetSection("cert", false).AppendChild(Config.GetSection("cert", false).OwnerDocument.CreateElement("Certificate"));
+            oCertDef.SetAttribute("CertificateID", oCert.SerialNumber);
+            oCertDef.SetAttribute("CertificateTPrint", oCert.Thumbprint);
+            Config.SaveDocument();
+            return oCert;
         }
 
         public static X509Certificate2 LoadCert(string sFile)
@@ -88,6 +124,84 @@ namespace Telvovio.WsDms.Tests
         public void Dispose()
         {
             Change(false);
+        }
+    }
+
+    /// <summary>
+    /// Pozadavek HTTPS s klientskym certifikatem SSL
+    /// </summary>
+    public class GSslWorkerRequest : SimpleWorkerRequest
+    {
+        private readonly byte[] maCert;
+
+        public GSslWorkerRequest(byte[] aCert) : base("/", AppDomain.CurrentDomain.BaseDirectory, "WsDms.asmx", "", TextWriter.Null)
+        {
+            maCert = aCert;
+        }
+
+        public override byte[] GetClientCertificate()
+        {
+            return maCert;
+        }
+
+        public override string GetServerVariable(string sName)
+        {
+            return sName == "CERT_FLAGS" ? (maCert.Length > 0 ? "1" : "0") : base.GetServerVariable(sName);
+        }
+    }
+
+    /// <summary>
+    /// Server SMTP na 127.0.0.1, ktery prijme jednu zpravu a ulozi ji do Message
+    /// </summary>
+    public class GSmtpCatcher
+    {
+        private readonly TcpListener moListener = new TcpListener(IPAddress.Loopback, 0);
+        private readonly Thread moThread;
+        public string Message = "";
+
+        public GSmtpCatcher()
+        {
+            moListener.Start();
+            moThread = new Thread(Serve);
+            moThread.Start();
+        }
+
+        public int Port
+        {
+            get { return ((IPEndPoint)moListener.LocalEndpoint).Port; }
+        }
+
+        private void Serve()
+        {
+            using (TcpClient client = moListener.AcceptTcpClient())
+            using (StreamReader reader = new StreamReader(client.GetStream()))
+            using (StreamWriter writer = new StreamWriter(client.GetStream()))
+            {
+                writer.AutoFlush = true;
+                writer.Write("220 localhost\r\n");
+                bool bData = false;
+                string sLine;
+                while ((sLine = reader.ReadLine()) != null)
+                {
+                    if (bData)
+                    {
+                        bData = sLine != ".";
+                        Message += bData ? sLine + "\n" : "";
+                        if (!bData) writer.Write("250 OK\r\n");
+                        continue;
+                    }
+                    Message += sLine + "\n";
+                    bData = sLine.ToUpper() == "DATA";
+                    writer.Write(bData ? "354 OK\r\n" : sLine.ToUpper() == "QUIT" ? "221 OK\r\n" : "250 OK\r\n");
+                }
+            }
+            moListener.Stop();
+        }
+
+        public string Wait()
+        {
+            moThread.Join(10000);
+            return Message;
         }
     }
 }
