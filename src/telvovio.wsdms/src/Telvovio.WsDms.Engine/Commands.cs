@@ -515,6 +515,7 @@ namespace Telvovio.WsDms.Engine
 						{
 							SessionData.PathName = PathName;
 							SessionData.FileName = FileName;
+							SessionData.CanOverWrite = CanOverWrite;
 							bResult = GWsIO.DataToDestFile(SessionData, CreatedTime, ModifiedTime, true, data, out CRC, out _destFileName);
 							if(bResult)
 							{
