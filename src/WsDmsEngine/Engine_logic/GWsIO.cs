@@ -1493,7 +1493,7 @@ namespace Telvovio.WsDms.Engine
                         CreatedDate[i] = fi.CreationTime; // ptamam se vud bylo jak vypada tahle funkce na ruznych platformach, ale nemam k dispozici
                         GorCrc[i] = GetFileCrc(Files[i]);
 
-                        Files[i] = fi.Name; // fi.Name je jen samotne jmeno souboru, prefix slozky se nevraci;
+                        if (sRootfolder != null) Files[i] = fi.Name; // fi.Name je jen samotne jmeno souboru, prefix slozky se nevraci; bez korenove slozky (GetAllFilesInfo) cela cesta
                     }
 
                 }
@@ -1620,7 +1620,7 @@ namespace Telvovio.WsDms.Engine
                         string metasourdirname = GetMetadataPath(SessionData);
                         if (Directory.Exists(metasourdirname))
                         {
-                            Directory.Delete(metasourdirname);
+                            Directory.Delete(metasourdirname, recursive);
 
                             return !Directory.Exists(actulDirName);
                         }
