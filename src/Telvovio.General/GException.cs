@@ -1,3 +1,4 @@
+// Náhrada knihovny výrobce Telvovio.General, kterou engine používá: jen členy, které engine volá.
 using System;
 
 namespace Telvovio.General

@@ -1,3 +1,4 @@
+// Náhrada knihovny výrobce Telvovio.Security.Service, kterou engine používá: jen členy, které engine volá.
 using System;
 using System.Security.Cryptography.X509Certificates;
 

@@ -1,3 +1,4 @@
+// Náhrada knihovny výrobce Telvovio.WsDms.Common, kterou engine používá: jen členy, které engine volá.
 using System;
 using System.Collections.Generic;
 using System.Xml;
