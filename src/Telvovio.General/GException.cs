@@ -12,13 +12,7 @@ namespace Telvovio.General
         public GException(int iErrorCode, int iPlaceCode, Exception oInner, string sDetail)
             : base("Chyba " + iErrorCode.ToString() + " [" + iPlaceCode.ToString() + "] : " + sDetail, oInner)
         {
-            ErrorCode = iErrorCode;
-            PlaceCode = iPlaceCode;
         }
-
-        public int ErrorCode { get; private set; }
-
-        public int PlaceCode { get; private set; }
     }
 
     /// <summary>
@@ -29,10 +23,7 @@ namespace Telvovio.General
         public GArgumentNullException(int iErrorCode, string sParamName)
             : base(sParamName, "Chyba " + iErrorCode.ToString() + " : argument nemá hodnotu null.")
         {
-            ErrorCode = iErrorCode;
         }
-
-        public int ErrorCode { get; private set; }
     }
     #endregion
 }

@@ -19,7 +19,7 @@ namespace Telvovio.Security.Service
         #endregion
 
         /// <summary>
-        /// Dekoduje obalku s pripojenym obsahem (nebo s oddelenym obsahem DetachedContent) a overi podpis.
+        /// Dekoduje obalku s pripojenym obsahem a overi podpis (engine predava DetachedContent null).
         /// Vraci obsah, certifikaty (podepisujici prvni) a cas podpisu z podepsanych atributu.
         /// </summary>
         public bool Verify(byte[] Signed, byte[] DetachedContent, bool VerifySignatureOnly, out byte[] Content, out GCertificate[] Certificates,
@@ -32,7 +32,7 @@ namespace Telvovio.Security.Service
             SigningTime = DateTime.MinValue;
             Error = 0;
             bool bOK = true;
-            SignedCms cms = DetachedContent == null ? new SignedCms() : new SignedCms(new ContentInfo(DetachedContent), true);
+            SignedCms cms = new SignedCms();
             if (bOK)
             {
                 try
@@ -81,7 +81,7 @@ namespace Telvovio.Security.Service
                         }
                     }
                 }
-                Content = DetachedContent ?? cms.ContentInfo.Content;
+                Content = cms.ContentInfo.Content;
             }
             return bOK;
         }

@@ -32,10 +32,8 @@ namespace Telvovio.WsDms.Common
             {
                 return;
             }
-            if (!Directory.Exists(sConsumer.Trim()))
-            {
-                Directory.CreateDirectory(sConsumer.Trim());
-            }
+            string sFolder = sConsumer.Trim();
+            Directory.CreateDirectory(sFolder);
             XmlDocument doc = new XmlDocument();
             XmlElement oMsg = (XmlElement)doc.AppendChild(doc.CreateElement("Message"));
             oMsg.SetAttribute("Event", sEvent);
@@ -47,7 +45,7 @@ namespace Telvovio.WsDms.Common
                 oParam.InnerText = prm.Value ?? "";
             }
             string sName = DateTime.Now.ToString("yyyyMMddHHmmssfff") + "_" + sEvent + "_" + Guid.NewGuid().ToString("N") + ".xml";
-            doc.Save(Path.Combine(sConsumer.Trim(), sName));
+            doc.Save(Path.Combine(sFolder, sName));
         }
     }
     #endregion

@@ -28,11 +28,8 @@ namespace Telvovio.WsDms.Common
         /// </summary>
         public static GUserConfig UsersConfigStore(string sConfigFileName)
         {
-            if (sConfigFileName == null || sConfigFileName.Trim().Length == 0)
-            {
-                return new GUserConfig(new GMainWsdmsConfig());
-            }
-            return new GUserConfig(new GMainWsdmsConfig(sConfigFileName));
+            bool bDefault = sConfigFileName == null || sConfigFileName.Trim().Length == 0;
+            return new GUserConfig(bDefault ? new GMainWsdmsConfig() : new GMainWsdmsConfig(sConfigFileName));
         }
 
         /// <summary>
