@@ -32,6 +32,8 @@ for user in root.findall("User"):
         print(os.path.join(home, user.findtext("UploadOnlyDir")))
 PY
 chown www-data:www-data "$CONFIG"
+# docasne soubory sluzby (GWsIO.CreateTempFolder bere Path.GetTempPath, tj. TMPDIR), ne sdilene /tmp
+mkdir -p "$RUN/tmp" && chown www-data:www-data "$RUN/tmp"
 
 if [ ! -f "$RUN/apache/server.crt" ]; then
     openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=127.0.0.1" -addext basicConstraints=CA:FALSE \
@@ -64,7 +66,7 @@ SSLVerifyDepth 5
 SSLOptions +ExportCertData
 MonoServerPath wsdms /usr/bin/mod-mono-server4
 MonoApplications wsdms "/:$RUN/www"
-MonoSetEnv wsdms MONO_IOMAP=all;WSDMS_CONFIG=$CONFIG
+MonoSetEnv wsdms MONO_IOMAP=all;WSDMS_CONFIG=$CONFIG;TMPDIR=$RUN/tmp
 <Location />
     MonoSetServerAlias wsdms
     SetHandler mono

@@ -37,6 +37,8 @@ namespace Telvovio.WsDms.Tests
                 env.Upload(sTicket, "", "y.b", "22");
                 env.Upload(sTicket, "", "z.c", "333");
                 env.Upload(sTicket, "sub", "w.a", "4444");
+                Directory.CreateDirectory(env.AlicePath("only", "deep"));
+                env.Upload(sTicket, "only\\deep", "v.a", "55555");
                 string[] aFiles, aDirs, aCrc;
                 long[] aSizes;
                 DateTime[] aCreated, aModified;
@@ -53,9 +55,11 @@ namespace Telvovio.WsDms.Tests
 
                 Assert.True(GWsDmsProcessor.WsGetAllFilesInfo(env.Application, env.Context, sTicket, "", true, out aFiles, out aDirs, out aSizes, out aCreated, out aModified, out aCrc, out sErrText));
                 // Mono vklada za koncove zpetne lomitko jeste '/'
-                Assert.Equal(new[] { "sub/w.a", "x.a", "y.b", "z.c" }, aFiles.Select(s => s.Replace('\\', '/').TrimStart('/')).OrderBy(s => s));
-                Assert.Equal(10, aSizes.Sum());
-                Assert.Equal(new[] { "sub" }, aDirs.Select(s => s.TrimStart('/', '\\')));
+                Assert.Equal(new[] { "only/deep/v.a", "sub/w.a", "x.a", "y.b", "z.c" }, aFiles.Select(s => s.Replace('\\', '/').TrimStart('/')).OrderBy(s => s));
+                // slozka jen s podslozkou nesmi rozhodit pole velikosti a datumu
+                Assert.Equal(new long[] { 5, 4, 1, 2, 3 }, aFiles.Zip(aSizes, (s, n) => new { s, n }).OrderBy(x => x.s.TrimStart('/')).Select(x => x.n));
+                Assert.Equal(new[] { 5, 5, 5 }, new[] { aCreated.Length, aModified.Length, aCrc.Length });
+                Assert.Equal(new[] { "only", "only/deep", "sub" }, aDirs.Select(s => s.Replace('\\', '/').TrimStart('/')).OrderBy(s => s));
             }
         }
 
@@ -97,10 +101,17 @@ namespace Telvovio.WsDms.Tests
                 GWsDmsProcessor.WsSetMetadata(env.Application, env.Context, sTicket, "docs", "a.txt", "<category>x</category><created>2026-01-02</created>", "", out sErrText);
                 GWsDmsProcessor.WsSetMetadata(env.Application, env.Context, sTicket, "docs", "b.txt", "<category>x</category><created>2025-05-05</created>", "", out sErrText);
                 GWsDmsProcessor.WsSetMetadata(env.Application, env.Context, sTicket, "docs", "c.txt", "<category>y</category>", "", out sErrText);
+                Directory.CreateDirectory(env.AlicePath("docs", "sub"));
+                env.Upload(sTicket, "docs\\sub", "d.pdf", "hello");
+                GWsDmsProcessor.WsSetMetadata(env.Application, env.Context, sTicket, "docs\\sub", "d.pdf", "<category>x</category><created>2025-05-05</created>", "", out sErrText);
+                env.Upload(sTicket, "", "r.txt", "hello");
+                GWsDmsProcessor.WsSetMetadata(env.Application, env.Context, sTicket, "", "r.txt", "<category>x</category><created>2025-05-05</created>", "", out sErrText);
 
                 Assert.True(GWsDmsProcessor.WsFilesFindByMeta(env.Application, env.Context, sTicket, "", new[] { "category @IS=x" }, out aFiles, out aFolders, out sErrText));
-                Assert.Equal(new[] { "a.txt", "b.txt" }, aFiles.OrderBy(s => s));
-                Assert.Equal(new[] { "docs", "docs" }, aFolders);
+                Assert.Equal(new[] { "a.txt", "b.txt", "d.pdf", "r.txt" }, aFiles.OrderBy(s => s));
+                // hleda se ve slozce PathName i pod ni, slozky vracene od korene uzivatele
+                Assert.True(GWsDmsProcessor.WsFilesFindByMeta(env.Application, env.Context, sTicket, "docs", new[] { "category @IS=x" }, out aFiles, out aFolders, out sErrText), sErrText);
+                Assert.Equal(new[] { "docs a.txt", "docs b.txt", "docs\\sub d.pdf" }, aFolders.Zip(aFiles, (f, n) => f + " " + n).OrderBy(s => s));
                 GWsDmsProcessor.WsFilesFindByMeta(env.Application, env.Context, sTicket, "", new[] { "category @IS=x", "created @IS=2026-01-02" }, out aFiles, out aFolders, out sErrText);
                 Assert.Equal(new[] { "a.txt" }, aFiles);
                 GWsDmsProcessor.WsFilesFindByMeta(env.Application, env.Context, sTicket, "", new[] { "created @ISEMPTY" }, out aFiles, out aFolders, out sErrText);

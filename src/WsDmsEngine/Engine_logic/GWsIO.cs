@@ -1476,7 +1476,7 @@ namespace Telvovio.WsDms.Engine
             {
  
                 int count = Files.Length;
-                if (count > 0)
+                if (count >= 0) // i prazdna slozka dostane pole, jinak by AddLong/AddDateTime/AddStrings pri rekurzi nic nepridaly
                 {
                     
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 using System.IO;
 using System.Xml.XPath;
@@ -1211,13 +1212,15 @@ namespace Telvovio.WsDms.Engine
                         SessionData.CurrentCommandType = GWsSessionData.CommandType.FileSearchByMeta;
                         SessionData.PathName = PathName;
                         string[] _allDir;
-                        bResult = GWsIO.DirTree(ref SessionData, out _allDir);
+                        GWsIO.DirTree(ref SessionData, out _allDir);
+                        bResult = Directory.Exists(GWsIO.AddBSlash(SessionData.UserRootPath) + PathName);
                         string[] _fls;
-                        foreach (string onepath in _allDir)
+                        foreach (string onedir in new string[] { "" }.Concat(_allDir)) // slozka PathName sama i vsechny pod ni
                         {
+                            string onepath = (PathName.Trim().Length == 0 || onedir.Length == 0) ? PathName + onedir : GWsIO.AddBSlash(PathName) + onedir; // od korene uzivatele
                             SessionData.PathName = onepath;
                             GWsIO.FilesList(ref SessionData, out _fls);
-                            foreach (string onefile in _fls)
+                            foreach (string onefile in _fls ?? new string[0]) // chybejici slozka PathName nema seznam
                             {
                                 if (EvaluateQueryMeta(Application, Context, ticket, onepath, onefile, query))
                                 {
