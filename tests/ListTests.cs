@@ -116,6 +116,10 @@ namespace Telvovio.WsDms.Tests
                 Assert.Equal(new[] { "a.txt" }, aFiles);
                 GWsDmsProcessor.WsFilesFindByMeta(env.Application, env.Context, sTicket, "", new[] { "created @ISEMPTY" }, out aFiles, out aFolders, out sErrText);
                 Assert.Equal(new[] { "c.txt" }, aFiles);
+                GWsDmsProcessor.WsFilesFindByMeta(env.Application, env.Context, sTicket, "", new[] { "category @IS=x", "created @ISEARLIER=2026-01-01" }, out aFiles, out aFolders, out sErrText);
+                Assert.Equal(new[] { "b.txt", "d.pdf", "r.txt" }, aFiles.OrderBy(s => s));
+                GWsDmsProcessor.WsFilesFindByMeta(env.Application, env.Context, sTicket, "", new[] { "created @ISLATER=2026-01-01" }, out aFiles, out aFolders, out sErrText);
+                Assert.Equal(new[] { "a.txt" }, aFiles);
             }
         }
 

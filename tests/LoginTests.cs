@@ -31,6 +31,8 @@ namespace Telvovio.WsDms.Tests
                 string sBad, sErrText;
                 Assert.False(GWsDmsProcessor.WsConnectPlain(env.Application, env.Context, "alice", "spatne", out sBad, out sErrText));
                 Assert.Equal("Chyba při napojení : Chybné heslo", sErrText);
+                Assert.False(GWsDmsProcessor.WsConnectPlain(env.Application, env.Context, "alice", "HESLO", out sBad, out sErrText));
+                Assert.Equal("Chyba při napojení : Chybné heslo", sErrText);
                 Assert.False(GWsDmsProcessor.WsConnectPlain(env.Application, env.Context, "bob", "heslo", out sBad, out sErrText));
                 Assert.Equal("Chyba při napojení : Neznámý uživatel [user : bob]", sErrText);
                 Assert.Equal("", sBad);
@@ -57,6 +59,9 @@ namespace Telvovio.WsDms.Tests
 
                 Assert.False(GWsDmsProcessor.WsConnectSession(env.Application, env.Context, AuthProviderTests.Sign("neznamy-hello", oCert), out sCripted, out sErrText));
                 Assert.Equal("Nenalezena vstupenka (HELLO TICKET)", sErrText);
+                sHello = GWsDmsProcessor.WsHelloSession(env.Application, "bob");
+                Assert.False(GWsDmsProcessor.WsConnectSession(env.Application, env.Context, AuthProviderTests.Sign(sHello, oCert), out sCripted, out sErrText));
+                Assert.Equal("Chyba při napojení : Neznámý uživatel [user : bob]", sErrText);
             }
         }
 

@@ -1,6 +1,8 @@
 using System;
 using System.Data;
 using System.IO;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Web;
 using Telvovio.WsDms.Common;
@@ -60,9 +62,10 @@ namespace Telvovio.WsDms.Tests
             using (new GTrustedCa())
             using (GTestEnv env = new GTestEnv())
             {
-                string sTicket, sErrText;
+                string sTicket, sErrText, sCripted;
                 string[] aFiles;
-                env.Context = HttpContext.Current = new HttpContext(new GSslWorkerRequest(env.AddCertUser().RawData));
+                X509Certificate2 oCert = env.AddCertUser();
+                env.Context = HttpContext.Current = new HttpContext(new GSslWorkerRequest(oCert.RawData));
                 env.Set("cert", "UploadOnly", "TRUE", "UploadOnlyDir", "inbox", "UR_FileUpload", "FALSE");
                 Directory.CreateDirectory(Path.Combine(env.Folder, "data", "cert", "inbox"));
                 Assert.True(GWsDmsProcessor.WsConnectSessionSSL(env.Application, env.Context, "scanner", out sTicket, out sErrText), sErrText);
@@ -78,6 +81,22 @@ namespace Telvovio.WsDms.Tests
                 Assert.True(GWsDmsProcessor.WsUploadNext(env.Application, env.Context, sTicket, Encoding.ASCII.GetBytes("ok"), out sErrText));
                 Assert.True(GWsDmsProcessor.WsUploadFinish(env.Application, env.Context, sTicket, DateTime.Now, DateTime.Now, out sErrText), sErrText);
                 Assert.Equal("ok", File.ReadAllText(Path.Combine(env.Folder, "data", "cert", "inbox", "a.txt")));
+
+                // i po prihlaseni podpisem HELLO a jmenem a heslem
+                string sHello = GWsDmsProcessor.WsHelloSession(env.Application, "cert");
+                Assert.True(GWsDmsProcessor.WsConnectSession(env.Application, env.Context, AuthProviderTests.Sign(sHello, oCert), out sCripted, out sErrText), sErrText);
+                sTicket = Convert.ToBase64String(oCert.GetRSAPrivateKey().Decrypt(Convert.FromBase64String(sCripted), RSAEncryptionPadding.Pkcs1));
+                Assert.False(GWsDmsProcessor.WsFilesList(env.Application, env.Context, sTicket, "inbox", out aFiles, out sErrText));
+                Assert.Equal("Nepovolená operace", sErrText);
+                env.Set("alice", "UploadOnly", "TRUE", "UploadOnlyDir", "inbox");
+                File.WriteAllText(env.AlicePath("a.txt"), "hello");
+                sTicket = env.Login();
+                long[] aSizes;
+                DateTime[] aCreated, aModified;
+                Assert.False(GWsDmsProcessor.WsFilesListInfo(env.Application, env.Context, sTicket, "", out aFiles, out aSizes, out aCreated, out aModified, out sErrText));
+                Assert.Equal("Nepovolená operace", sErrText);
+                Assert.Empty(GWsDmsProcessor.WsFileContent(env.Application, env.Context, sTicket, "", "a.txt", out sErrText));
+                Assert.Equal("Nepovolená operace", sErrText);
             }
         }
 

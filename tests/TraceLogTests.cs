@@ -28,6 +28,10 @@ namespace Telvovio.WsDms.Tests
                 Assert.True(GWsDmsProcessor.WsDownloadTraceNext(env.Application, env.Context, sTicket, out aData, out bLast, out sErrText));
                 Assert.True(bLast);
                 Assert.Contains("[WsGetTracesList]", Encoding.UTF8.GetString(aData));
+                string sOther = env.Login();
+                string sTraceText = File.ReadAllText(Path.Combine(env.Folder, "trace", sTrace));
+                Assert.DoesNotContain(sTicket, sTraceText);
+                Assert.DoesNotContain(sOther, sTraceText);
 
                 Assert.True(GWsDmsProcessor.WsSetTrace(env.Application, env.Context, sTicket, false, out sErrText));
                 Assert.Equal("FALSE", new GMainWsdmsConfig(env.Config.ConfigFileFullName).Load(null, "TraceEnable", ""));
@@ -44,6 +48,7 @@ namespace Telvovio.WsDms.Tests
                 GWsDmsProcessor.WsDeleteFile(env.Application, env.Context, sTicket, "", "a.txt", out sErrText);
                 string sLog = Path.Combine(env.Folder, "trace", "LOGOUTDIR", DateTime.Now.ToString("yyyyMMdd") + "_WSDMS_LOG.TXT");
                 Assert.Contains("DELETE FILE [] [a.txt]", File.ReadAllText(sLog));
+                Assert.DoesNotContain(sTicket, File.ReadAllText(sLog));
 
                 env.Set(null, "LogEnabled", "FALSE");
                 GWsDmsProcessor.WsDirMake(env.Application, env.Context, sTicket, "docs", out sErrText);

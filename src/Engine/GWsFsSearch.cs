@@ -112,22 +112,24 @@ namespace Telvovio.WsDms.Engine
 			try
 			{
 				TraceString = TraceString + "OleDbConnection connection = new OleDbConnection(Provider=MSIDXS;Data Source=" + SearchCatalogName + ");\r\n";
-				OleDbConnection connection = new OleDbConnection("Provider=MSIDXS;Data Source=" + SearchCatalogName);
-				TraceString = TraceString + "OleDbCommand command = new OleDbCommand(strQuery, connection);\r\n";
-				OleDbCommand command = new OleDbCommand( strQuery, connection );
-				TraceString = TraceString + "connection.Open();\r\n";
-				connection.Open();
-				TraceString = TraceString + "OleDbDataReader reader = command.ExecuteReader();\r\n";
-				OleDbDataReader reader = command.ExecuteReader();
-				TraceString = TraceString + "while (reader.Read())\r\n";
-				while ( reader.Read() )
+				using( OleDbConnection connection = new OleDbConnection("Provider=MSIDXS;Data Source=" + SearchCatalogName) )
 				{
-					resultstr = resultstr + ( reader[0] == null ? "[<null>]" : "[ "+reader[0].ToString()+" ]" ) + ( reader[1] == null ? "[<null>]" : "[ "+reader[1].ToString()+" ]" ) + "\r\n";
+					TraceString = TraceString + "OleDbCommand command = new OleDbCommand(strQuery, connection);\r\n";
+					OleDbCommand command = new OleDbCommand( strQuery, connection );
+					TraceString = TraceString + "connection.Open();\r\n";
+					connection.Open();
+					TraceString = TraceString + "OleDbDataReader reader = command.ExecuteReader();\r\n";
+					OleDbDataReader reader = command.ExecuteReader();
+					TraceString = TraceString + "while (reader.Read())\r\n";
+					while ( reader.Read() )
+					{
+						resultstr = resultstr + ( reader[0] == null ? "[<null>]" : "[ "+reader[0].ToString()+" ]" ) + ( reader[1] == null ? "[<null>]" : "[ "+reader[1].ToString()+" ]" ) + "\r\n";
+					}
+					TraceString = TraceString + "reader.Close();\r\n";
+					reader.Close();
+					TraceString = TraceString + "connection.Close();\r\n";
+					connection.Close();
 				}
-				TraceString = TraceString + "reader.Close();\r\n";
-				reader.Close();
-				TraceString = TraceString + "connection.Close();\r\n";
-				connection.Close();
 			}
 			catch (Exception ex)
 			{
@@ -150,24 +152,26 @@ namespace Telvovio.WsDms.Engine
 					string queryString = BuildQuery( SessionData.PathName, words );
 		GTrace.WL( "   - queryString = [" + queryString + "]" );
 		GTrace.WL( "   - Opening connection" );
-					OleDbConnection connection = new OleDbConnection("Provider=MSIDXS;Data Source=" + SearchCatalogName);
-					OleDbCommand command = new OleDbCommand( queryString, connection );
+					using( OleDbConnection connection = new OleDbConnection("Provider=MSIDXS;Data Source=" + SearchCatalogName) )
+					{
+						OleDbCommand command = new OleDbCommand( queryString, connection );
 
-					connection.Open();
+						connection.Open();
 
 		GTrace.WL( "   - connected" );
 		GTrace.WL( "   - execute reader" );
 
-					OleDbDataReader reader = command.ExecuteReader();
+						OleDbDataReader reader = command.ExecuteReader();
 		GTrace.WL( "   - while (reader.Read())" );
-					while ( reader.Read() )
-					{
-						AddRow( reader[0], reader[1], ref searchTable, SessionData );
-					}
+						while ( reader.Read() )
+						{
+							AddRow( reader[0], reader[1], ref searchTable, SessionData );
+						}
 		GTrace.WL( "   - reader.Close()" );
-					reader.Close();
+						reader.Close();
 		GTrace.WL( "   - connection.Close()" );
-					connection.Close();
+						connection.Close();
+					}
 				}
 			return( searchTable );
 		}
@@ -212,14 +216,14 @@ namespace Telvovio.WsDms.Engine
 
 			if( contains.Count == 0 ) return DoSearchByWindowsSearch( string.Empty, true );
 
-			string sql = string.Format(
+			string sql =
 				$"SELECT TOP { maxcount }{ Environment.NewLine }" +
 				$"  System.ItemName { Environment.NewLine }" +
 				$"FROM { Environment.NewLine }" +
 				$"  SystemIndex { Environment.NewLine }" +
 				$"WHERE { Environment.NewLine }" +
 				$"  CONTAINS('{ words2 }') { Environment.NewLine }" +
-				$"  AND SCOPE = '{ EscapeSqlLiteral( scope ) }'", Environment.NewLine );
+				$"  AND SCOPE = '{ EscapeSqlLiteral( scope ) }'";
 
 			GTrace.WL( $"DoSearchByWindowsSearch() - sestavení dotazu - konec" );
 
@@ -303,14 +307,15 @@ namespace Telvovio.WsDms.Engine
 
 				if( !skipSearch )
 				{
-					OleDbConnection connection = new OleDbConnection( "Provider=Search.CollatorDSO; Extended Properties=\"Application=Windows\"" );
+					using( OleDbConnection connection = new OleDbConnection( "Provider=Search.CollatorDSO; Extended Properties=\"Application=Windows\"" ) )
+					{
+						OleDbCommand command = new OleDbCommand( sql, connection );
+						OleDbDataAdapter adapter = new OleDbDataAdapter( command );
 
-					OleDbCommand command = new OleDbCommand( sql, connection );
-					OleDbDataAdapter adapter = new OleDbDataAdapter( command );
-
-					connection.Open();
-					adapter.Fill( dt );
-					connection.Close();
+						connection.Open();
+						adapter.Fill( dt );
+						connection.Close();
+					}
 				}
 				dt.Columns[0].ColumnName = "file";
 

@@ -188,6 +188,14 @@ namespace Telvovio.WsDms.Engine
             }
         }
 
+        /// <summary>
+        /// Vstupenka do stopy a logu jen svym zacatkem, cela by umoznila prevzit spojeni
+        /// </summary>
+        public static String MaskTicket(String ticket)
+        {
+            return ticket == null ? null : ticket.Substring(0, Math.Min(ticket.Length, 8)) + "...";
+        }
+
         internal static void WEx(String method, Exception e)
         {
             WL("Exception zachycena v metodě " + method + ".");

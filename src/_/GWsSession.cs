@@ -86,7 +86,7 @@ namespace Telvovio.WsDms.Engine
             }
             if (bOK)
             {
-                bOK = !gc.CurrentUser.PlainAuthorizationEnabled;
+                bOK = gc.CurrentUser == null || !gc.CurrentUser.PlainAuthorizationEnabled; // neznameho uzivatele ohlasi CheckUser
                 if (!bOK)
                 {
                     sErrText = "Uživatel je nakonfigurován pro napojení jménem a heslem.";
@@ -127,6 +127,8 @@ namespace Telvovio.WsDms.Engine
                 sessData.UserRootPath = sessData.CurrentConfig.CurrentUser.UserRootPath;
                 sessData.MetadataPath = sessData.CurrentConfig.MainMetadataRoot;
                 sessData.TracePath = sessData.CurrentConfig.MainTracePath;
+                sessData.UploadOnly = sessData.CurrentConfig.CurrentUser.UploadOnly;
+                sessData.UploadOnlyDir = sessData.CurrentConfig.CurrentUser.UploadOnlyDir;
                 sessData.SessionName = sSessionID;
                 sessData.ActiveOperationEnabled = sessData.CurrentConfig.MainActiveOperation;
 
@@ -321,6 +323,8 @@ namespace Telvovio.WsDms.Engine
                 sessData.UserRootPath = gc.CurrentUser.UserRootPath;
                 sessData.MetadataPath = gc.MainMetadataRoot;
                 sessData.TracePath = gc.MainTracePath;
+                sessData.UploadOnly = gc.CurrentUser.UploadOnly;
+                sessData.UploadOnlyDir = gc.CurrentUser.UploadOnlyDir;
                 sessData.SessionName = sSessionID;
                 sessData.ActiveOperationEnabled = gc.MainActiveOperation;
 
@@ -410,6 +414,8 @@ namespace Telvovio.WsDms.Engine
                 sessData.UserRootPath = gc.CurrentUser.UserRootPath;
                 sessData.MetadataPath = gc.MainMetadataRoot;
                 sessData.TracePath = gc.MainTracePath;
+                sessData.UploadOnly = gc.CurrentUser.UploadOnly;
+                sessData.UploadOnlyDir = gc.CurrentUser.UploadOnlyDir;
                 sessData.SessionName = sSessionID;
                 sessData.ActiveOperationEnabled = gc.MainActiveOperation;
 
@@ -493,7 +499,7 @@ namespace Telvovio.WsDms.Engine
                 string sDateTimeCreated = DateTime.Now.ToString("dd.MM.yyyy HH:mm");
                 cfg.Save(sLogin, "SMSTicketCreated", sDateTimeCreated);
             }
-            else
+            else if (SMSTicket.Length > 0) // vstupenka vytvorena, ale neodeslana
             {
                 SMSTicket = "";
                 //vynuluj data
@@ -624,7 +630,7 @@ namespace Telvovio.WsDms.Engine
                 {
                     if (password.Trim().Length > 0)
                     {
-                        bOK = cc.CurrentUser.UserPassword.Trim().ToUpper() == password.Trim().ToUpper();
+                        bOK = cc.CurrentUser.UserPassword == password;
                         if (!bOK)
                         {
                             sError = "Chybné heslo";
@@ -808,6 +814,7 @@ namespace Telvovio.WsDms.Engine
 
         public static void UpdateSession(HttpApplicationState Context, string ticket, GWsSessionData sessdata)
         {
+            Context.Lock();
             try
             {
                 string sName = GWsSession.CreateSessionName(ticket);
@@ -818,6 +825,10 @@ namespace Telvovio.WsDms.Engine
             catch
             {
 
+            }
+            finally
+            {
+                Context.UnLock();
             }
         }
 
@@ -963,19 +974,27 @@ namespace Telvovio.WsDms.Engine
             dt.Columns.Add("LastAccessAt", typeof(string));
             dt.Columns.Add("RootPath", typeof(string));
             dt.Columns.Add("ActiveOperation", typeof(string));
-            for (int i = Context.Count - 1; i >= 0; i--)
+            Context.Lock();
+            try
             {
-                if (Context[i] is GWsSessionData)
+                for (int i = Context.Count - 1; i >= 0; i--)
                 {
-                    GWsSessionData ssd = (GWsSessionData)Context[i];
-                    oRow[0] = ssd.UserName;
-                    oRow[1] = ssd.UserAddress;
-                    oRow[2] = ssd.CreatedAt.ToString("dd.MM.yy HH:mm:ss");
-                    oRow[3] = ssd.LastAccessAt.ToString("dd.MM.yy HH:mm:ss");
-                    oRow[4] = ssd.UserRootPath;
-                    oRow[5] = ssd.ActiveOperationEnabled ? "true":"false";
-                    dt.Rows.Add(oRow);
+                    if (Context[i] is GWsSessionData)
+                    {
+                        GWsSessionData ssd = (GWsSessionData)Context[i];
+                        oRow[0] = ssd.UserName;
+                        oRow[1] = ssd.UserAddress;
+                        oRow[2] = ssd.CreatedAt.ToString("dd.MM.yy HH:mm:ss");
+                        oRow[3] = ssd.LastAccessAt.ToString("dd.MM.yy HH:mm:ss");
+                        oRow[4] = ssd.UserRootPath;
+                        oRow[5] = ssd.ActiveOperationEnabled ? "true":"false";
+                        dt.Rows.Add(oRow);
+                    }
                 }
+            }
+            finally
+            {
+                Context.UnLock();
             }
             return dt;
         }

@@ -295,6 +295,8 @@ namespace Telvovio.WsDms.Engine
 
                             if (File.Exists(destiny_name))
                             {
+                                File.SetCreationTime(destiny_name, CreatedTime);
+                                File.SetLastWriteTime(destiny_name, ModifiedTime);
                                 destinyFileName = destiny_name;
 
                                 if (makecrc)
@@ -1622,7 +1624,7 @@ namespace Telvovio.WsDms.Engine
                         {
                             Directory.Delete(metasourdirname, recursive);
 
-                            return !Directory.Exists(actulDirName);
+                            return !Directory.Exists(metasourdirname);
                         }
 
                         return true; // jen kdyz metadata k dispozici nejsou, tam se da ta chyba zanedbat

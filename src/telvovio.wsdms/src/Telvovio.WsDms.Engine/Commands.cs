@@ -53,7 +53,7 @@ namespace Telvovio.WsDms.Engine
 			GWsSession.ClearOldSessions(Application, out sButext, false);
 			if (GWsSession.CreateSessionFromHello(Application, Context, sLoginData, out CriptedTicket, out Ticket, out sDs,out ErrText))
 			{
-				GTrace.WL("[WsConnectSession] CONNECTED [" + Ticket + "]");
+				GTrace.WL("[WsConnectSession] CONNECTED [" + GTrace.MaskTicket(Ticket) + "]");
 				return true;
 			}
 			else
@@ -76,7 +76,7 @@ namespace Telvovio.WsDms.Engine
 			GWsSession.ClearOldSessions(Application, out sBuText, false);
 			if (GWsSession.CreateSessionFromHello(Application, Context, sLoginData, out CriptedTicket, out Ticket, out UserName, out ErrText))
 			{
-				GTrace.WL("[WsConnectSession] CONNECTED [" + Ticket + "]");
+				GTrace.WL("[WsConnectSession] CONNECTED [" + GTrace.MaskTicket(Ticket) + "]");
 				return true;
 			}
 			else
@@ -99,7 +99,7 @@ namespace Telvovio.WsDms.Engine
 			GWsSession.ClearOldSessions(Application, out sBuText, false);
 			if (GWsSession.CreateSSLSession(Application, Context, sDeviceID, out PlainTicket,out ErrText))
 			{
-				GTrace.WL("[WsConnectSessionSSL] CONNECTED [" + PlainTicket + "]");
+				GTrace.WL("[WsConnectSessionSSL] CONNECTED [" + GTrace.MaskTicket(PlainTicket) + "]");
 				return true;
 			}
 			else
@@ -127,7 +127,7 @@ namespace Telvovio.WsDms.Engine
 				", Pass.Len.=" + (sPass==null ? "<NULL>" : sPass.Trim().Length.ToString()) + ")");
 			if (GWsSession.CreateSessionPlain(Application, Context, sLogin, sPass, out Ticket, out ErrText))
 			{
-				GTrace.WL(GTrace.Time + "\tCONNECT SUCCESS ticket : " + Ticket);
+				GTrace.WL(GTrace.Time + "\tCONNECT SUCCESS ticket : " + GTrace.MaskTicket(Ticket));
 				return true;
 			}
 			else
@@ -151,7 +151,7 @@ namespace Telvovio.WsDms.Engine
 
 			if (GWsSession.CreateSessionPlainSMSTicket(Application, Context, sLogin, sPass,sSmsT, out Ticket, out ErrText))
 			{
-				GTrace.WL("\tCONNECT SUCCESS ticket : " + Ticket);
+				GTrace.WL("\tCONNECT SUCCESS ticket : " + GTrace.MaskTicket(Ticket));
 				return true;
 			}
 			else
@@ -184,7 +184,7 @@ namespace Telvovio.WsDms.Engine
 		}
 		public static void WsDisconnect(System.Web.HttpApplicationState Application, System.Web.HttpContext Context,string ticket)
 		{
-			GTrace.WUsrInfo(GTrace.Date + "[WsDisconnect]", ticket, Context);
+			GTrace.WUsrInfo(GTrace.Date + "[WsDisconnect]", GTrace.MaskTicket(ticket), Context);
 			GTrace.WL(GTrace.Time + "         - GWsSession.ClearOldSessions");
 			string sBuText;
 			GWsSession.ClearOldSessions(Application, out sBuText, false);
@@ -216,7 +216,7 @@ namespace Telvovio.WsDms.Engine
 
 		public static DataTable WsGetCurrentUserRights(System.Web.HttpApplicationState Application, System.Web.HttpContext Context, string ticket, out string ErrorText)
 		{
-			GTrace.WUsrInfo(GTrace.Date + "[WsGetCurrentUserRights]", ticket, Context);
+			GTrace.WUsrInfo(GTrace.Date + "[WsGetCurrentUserRights]", GTrace.MaskTicket(ticket), Context);
 			ErrorText = string.Empty;
 			DataTable res = null;
 			string ErrorText1 = "";
@@ -254,7 +254,7 @@ namespace Telvovio.WsDms.Engine
 		{
             string PathName = "";
 
-			GTrace.WUsrInfo(GTrace.Date + "[WsUploadStart]", ticket, Context);
+			GTrace.WUsrInfo(GTrace.Date + "[WsUploadStart]", GTrace.MaskTicket(ticket), Context);
 			GTrace.WLPrm("PathName=" + PathName, "FileName=" + FileName, "FileSize=" + FileSize.ToString(), "CanOverWrite=" + CanOverWrite.ToString());
 			GTrace.WL(GTrace.Time + "    - GWsSession.ClearOldSessions");
 			ErrorText = string.Empty;
@@ -349,7 +349,7 @@ namespace Telvovio.WsDms.Engine
 		//upload next
 		public static bool WsUploadNext(System.Web.HttpApplicationState Application, System.Web.HttpContext Context,string ticket, byte[] data, out string ErrorText)
 		{
-			GTrace.WUsrInfo(GTrace.Date + "[WsUploadNext]", ticket, Context);
+			GTrace.WUsrInfo(GTrace.Date + "[WsUploadNext]", GTrace.MaskTicket(ticket), Context);
 			GTrace.WLPrm("data.Length=" + data.Length.ToString());
 			ErrorText = string.Empty;
 			bool bResult = false;
@@ -394,7 +394,7 @@ namespace Telvovio.WsDms.Engine
 		//upload finish
 		public static bool WsUploadFinish(System.Web.HttpApplicationState Application, System.Web.HttpContext Context, string ticket, DateTime CreatedTime, DateTime ModifiedTime, out string ErrorText)
 		{
-			GTrace.WUsrInfo(GTrace.Date + "[WsUploadFinish]", ticket, Context);
+			GTrace.WUsrInfo(GTrace.Date + "[WsUploadFinish]", GTrace.MaskTicket(ticket), Context);
 			GTrace.WLPrm("CreatedTime=" + CreatedTime.ToString(), "ModifiedTime=" + ModifiedTime.ToString());
 			ErrorText = string.Empty;
 			bool bResult = false;
@@ -416,7 +416,7 @@ namespace Telvovio.WsDms.Engine
 					long _folderSize = 0;
 					string _destFileName="";
 					bResult = GWsIO.TempFileToDestiny(SessionData, CreatedTime, ModifiedTime, false, out _folderSize, out CRC,out _destFileName);
-					GLog.WUsrInfo("UPLOAD FILE [" + _destFileName + "]", ticket, Context, SessionData.UserName);
+					GLog.WUsrInfo("UPLOAD FILE [" + _destFileName + "]", GTrace.MaskTicket(ticket), Context, SessionData.UserName);
 					if(bResult)
 					{
 						GMsgQueue.Send(SessionData.CurrentConfig, "UPLOAD", new GMessageParam[] {
@@ -442,7 +442,7 @@ namespace Telvovio.WsDms.Engine
 		//upload finish CRC
 		public static bool WsUploadFinishCRC(System.Web.HttpApplicationState Application, System.Web.HttpContext Context, string ticket, DateTime CreatedTime, DateTime ModifiedTime, out string crcstr, out string ErrorText)
 		{
-			GTrace.WUsrInfo(GTrace.Date + "[WsUploadFinishCRC]", ticket, Context);
+			GTrace.WUsrInfo(GTrace.Date + "[WsUploadFinishCRC]", GTrace.MaskTicket(ticket), Context);
 			GTrace.WLPrm("CreatedTime=" + CreatedTime.ToString(), "ModifiedTime=" + ModifiedTime.ToString());
 			crcstr = string.Empty;
 			ErrorText = string.Empty;
@@ -464,7 +464,7 @@ namespace Telvovio.WsDms.Engine
 					GTrace.WL(GTrace.Time + "     - GWsIO.TempFileToDestiny");
 					bResult = GWsIO.TempFileToDestiny(SessionData, CreatedTime, ModifiedTime, true, out _folderSize, out crcstr,out _destFileName);
 					if (!bResult) GTrace.WL(GTrace.Time + "     - bResult = false");
-					GLog.WUsrInfo("UPLOAD FILE CRC [" + _destFileName+ "]", ticket, Context, SessionData.UserName);
+					GLog.WUsrInfo("UPLOAD FILE CRC [" + _destFileName+ "]", GTrace.MaskTicket(ticket), Context, SessionData.UserName);
 					if(bResult)
 					{
 						GTrace.WL(GTrace.Time + "     - GMsgQueue.Send " + SessionData.CurrentConfig.MainMessagingEnabled.ToString());
@@ -498,7 +498,7 @@ namespace Telvovio.WsDms.Engine
 		public static bool WsCompleteUploadCRC(System.Web.HttpApplicationState Application, System.Web.HttpContext Context, string ticket, string PathName, string FileName, long FileSize, bool CanOverWrite, DateTime CreatedTime, DateTime ModifiedTime, byte[] data, out string CRC, out string ErrorText)
 		{
 			bool bResult = false;
-			GTrace.WUsrInfo(GTrace.Date + "[WsCompleteUploadCRC]", ticket, Context);
+			GTrace.WUsrInfo(GTrace.Date + "[WsCompleteUploadCRC]", GTrace.MaskTicket(ticket), Context);
 			GTrace.WLPrm("PathName=" + PathName, "FileName=" + FileName, "FileSize=" + FileSize.ToString(), "CanOverWrite=" + CanOverWrite.ToString());
 			CRC = string.Empty;
 			ErrorText = string.Empty;
@@ -558,7 +558,7 @@ namespace Telvovio.WsDms.Engine
         public static bool WsAppendDataInit(System.Web.HttpApplicationState Application, System.Web.HttpContext Context, string ticket, string PathName, string FileName, out long Size, out string ErrorText)
         {
             
-            GTrace.WUsrInfo(GTrace.Date + "[WsAppendDataInit]", ticket, Context);
+            GTrace.WUsrInfo(GTrace.Date + "[WsAppendDataInit]", GTrace.MaskTicket(ticket), Context);
             GTrace.WLPrm("PathName=" + PathName, "FileName=" + FileName);
             ErrorText = string.Empty;
             Size = -1;
@@ -578,7 +578,7 @@ namespace Telvovio.WsDms.Engine
                             SessionData.PathName = PathName;
                             SessionData.FileName = FileName;
                             _result = GWsIO.AppendDataToFileInit(SessionData, out Size);
-                            GLog.WUsrInfo("APPEND DATA TO FILE [" + PathName + "] [" + FileName + "]", ticket, Context, SessionData.UserName);
+                            GLog.WUsrInfo("APPEND DATA TO FILE [" + PathName + "] [" + FileName + "]", GTrace.MaskTicket(ticket), Context, SessionData.UserName);
                             GWsSession.UpdateSession(Application, ticket, SessionData);
                         }
                         else
@@ -609,7 +609,7 @@ namespace Telvovio.WsDms.Engine
         public static bool WsAppendDataNext(System.Web.HttpApplicationState Application, System.Web.HttpContext Context, string ticket, byte[] data, out long Size, out string ErrorText)
         {
             
-            GTrace.WUsrInfo(GTrace.Date + "[WsAppendDataNext]", ticket, Context);
+            GTrace.WUsrInfo(GTrace.Date + "[WsAppendDataNext]", GTrace.MaskTicket(ticket), Context);
             GTrace.WLPrm("data.Length=" + data.Length.ToString());
             ErrorText = string.Empty;
             Size = -1;
@@ -650,7 +650,7 @@ namespace Telvovio.WsDms.Engine
         public static bool WsAppendDataNextCRC(System.Web.HttpApplicationState Application, System.Web.HttpContext Context, string ticket, byte[] data, long localSize, out long serverSize, out string strCRC, out string ErrorText)
         {
             
-            GTrace.WUsrInfo(GTrace.Date + "[WsAppendDataNextCRC]", ticket, Context);
+            GTrace.WUsrInfo(GTrace.Date + "[WsAppendDataNextCRC]", GTrace.MaskTicket(ticket), Context);
             GTrace.WLPrm("data.Length=" + data.Length.ToString());
             ErrorText = string.Empty;
             serverSize = -1;
@@ -695,7 +695,7 @@ namespace Telvovio.WsDms.Engine
         //download start
         public static bool WsGetDataInit(System.Web.HttpApplicationState Application, System.Web.HttpContext Context, string ticket, string PathName, string FileName, out long Size, out string ErrorText)
 		{
-			GTrace.WUsrInfo(GTrace.Date + "[WsGetDataInit]", ticket, Context);
+			GTrace.WUsrInfo(GTrace.Date + "[WsGetDataInit]", GTrace.MaskTicket(ticket), Context);
 			GTrace.WLPrm("PathName=" + PathName, "FileName=" + FileName);
 			ErrorText = string.Empty;
 			Size = -1;
@@ -713,7 +713,7 @@ namespace Telvovio.WsDms.Engine
                         SessionData.PathName = PathName;
                         SessionData.FileName = FileName;
                         _result = GWsIO.GetDataInit(SessionData, out Size);
-                        GLog.WUsrInfo("GET DATA FROM FILE [" + PathName + "] [" + FileName + "]", ticket, Context, SessionData.UserName);
+                        GLog.WUsrInfo("GET DATA FROM FILE [" + PathName + "] [" + FileName + "]", GTrace.MaskTicket(ticket), Context, SessionData.UserName);
                         GWsSession.UpdateSession(Application, ticket, SessionData);
                     }
                     else
@@ -738,7 +738,7 @@ namespace Telvovio.WsDms.Engine
 		//download NEXT
 		public static bool WsGetDataNext(System.Web.HttpApplicationState Application, System.Web.HttpContext Context, string ticket, long position, out byte[] data, out string ErrorText)
 		{
-			GTrace.WUsrInfo("[WsGetDataNext]", ticket, Context);
+			GTrace.WUsrInfo("[WsGetDataNext]", GTrace.MaskTicket(ticket), Context);
 			GTrace.WLPrm("position=" + position.ToString());
 			ErrorText = string.Empty;
 			bool bResult = false;
@@ -776,7 +776,7 @@ namespace Telvovio.WsDms.Engine
 		public static bool WsDownloadStart(System.Web.HttpApplicationState Application, System.Web.HttpContext Context, string ticket, string PathName, string FileName, out string ErrorText)
 		{
 			bool bResult = false;
-			GTrace.WUsrInfo(GTrace.Date + "[WsDownloadStart]", ticket, Context);
+			GTrace.WUsrInfo(GTrace.Date + "[WsDownloadStart]", GTrace.MaskTicket(ticket), Context);
 			GTrace.WLPrm("PathName=" + PathName, "FileName=" + FileName);
 			ErrorText = string.Empty;
 			string ErrorText1 = "";
@@ -818,7 +818,7 @@ namespace Telvovio.WsDms.Engine
 		}
 		public static bool WsDownloadNext(System.Web.HttpApplicationState Application, System.Web.HttpContext Context, string ticket, out byte[] data, out bool LastData, out string ErrorText)
 		{
-			GTrace.WUsrInfo(GTrace.Date + "[WsDownloadNext]", ticket, Context);
+			GTrace.WUsrInfo(GTrace.Date + "[WsDownloadNext]", GTrace.MaskTicket(ticket), Context);
 			ErrorText = string.Empty;
 			data = null;
 			LastData = true;
@@ -839,7 +839,7 @@ namespace Telvovio.WsDms.Engine
                     }
                     if (LastData)
                     {
-                        GLog.WUsrInfo("DOWNLOAD FILE [" + _f + "]", ticket, Context, SessionData.UserName);
+                        GLog.WUsrInfo("DOWNLOAD FILE [" + _f + "]", GTrace.MaskTicket(ticket), Context, SessionData.UserName);
                     }
                     GWsSession.UpdateSession(Application, ticket, SessionData);
                 }
@@ -858,7 +858,7 @@ namespace Telvovio.WsDms.Engine
 		//download full file
 		public static bool WsDownloadFull(System.Web.HttpApplicationState Application, System.Web.HttpContext Context, string ticket, out byte[] data, out string ErrorText)
 		{
-			GTrace.WUsrInfo(GTrace.Date + "[WsDownloadFull]", ticket, Context);
+			GTrace.WUsrInfo(GTrace.Date + "[WsDownloadFull]", GTrace.MaskTicket(ticket), Context);
 			ErrorText = string.Empty;
 			data = null;
 			bool bResult = false;
@@ -867,16 +867,21 @@ namespace Telvovio.WsDms.Engine
 			GWsSessionData SessionData = GWsSession.GetSession(Application, ticket);
 			if (SessionData != null)
 			{
-
-				string _f;
-				bResult = GWsIO.GetFileAll(ref SessionData, out data,out _f);
-                if (bResult)
+                if (!SessionData.UploadOnly)
                 {
-                    SessionData.DownloadSegment++;
+                    string _f;
+                    bResult = GWsIO.GetFileAll(ref SessionData, out data,out _f);
+                    if (bResult)
+                    {
+                        SessionData.DownloadSegment++;
+                    }
+                    GLog.WUsrInfo("DOWNLOAD FILE ALL [" + _f + "]", GTrace.MaskTicket(ticket), Context, SessionData.UserName);
+                    GWsSession.UpdateSession(Application, ticket, SessionData);
                 }
-                GLog.WUsrInfo("DOWNLOAD FILE ALL [" + _f + "]", ticket, Context, SessionData.UserName);
-				GWsSession.UpdateSession(Application, ticket, SessionData);
-                
+                else
+                {
+                    ErrorText = "Nepovolená operace";
+                }
 			}
 			else
 			{
@@ -890,7 +895,7 @@ namespace Telvovio.WsDms.Engine
 
 		public static bool WsDeleteFile(System.Web.HttpApplicationState Application, System.Web.HttpContext Context, string ticket, string PathName, string FileName, out string ErrorText)
 		{
-			GTrace.WUsrInfo(GTrace.Date + "[WsDeleteFile]", ticket, Context);
+			GTrace.WUsrInfo(GTrace.Date + "[WsDeleteFile]", GTrace.MaskTicket(ticket), Context);
 			GTrace.WLPrm("PathName=" + PathName, "FileName=" + FileName);
 			ErrorText = string.Empty;
 			bool bResult = false;
@@ -912,7 +917,7 @@ namespace Telvovio.WsDms.Engine
                             bResult = GWsIO.DeleteFile(ref SessionData, out _folderSize);
                             if (bResult)
                             {
-                                GLog.WUsrInfo("DELETE FILE [" + PathName + "] [" + FileName + "]", ticket, Context, SessionData.UserName);
+                                GLog.WUsrInfo("DELETE FILE [" + PathName + "] [" + FileName + "]", GTrace.MaskTicket(ticket), Context, SessionData.UserName);
                             }
                             if (bResult)
                             {
@@ -951,7 +956,7 @@ namespace Telvovio.WsDms.Engine
 		}
 		public static bool WsRenameFile(System.Web.HttpApplicationState Application, System.Web.HttpContext Context, string ticket, string PathName, string FileName, string NewFileName, out string ErrorText)
 		{
-			GTrace.WUsrInfo(GTrace.Date + "[WsRenameFile]", ticket, Context);
+			GTrace.WUsrInfo(GTrace.Date + "[WsRenameFile]", GTrace.MaskTicket(ticket), Context);
 			GTrace.WLPrm("PathName=" + PathName, "FileName=" + FileName, "NewFileName=" + NewFileName);
 			ErrorText = string.Empty;
 			bool bResult = false;
@@ -971,7 +976,7 @@ namespace Telvovio.WsDms.Engine
                         bResult = GWsIO.RenameFile(ref SessionData);
                         if (bResult)
                         {
-                            GLog.WUsrInfo("RENAME FILE [" + PathName + "\\" + FileName + "] [" + NewFileName + "]", ticket, Context, SessionData.UserName);
+                            GLog.WUsrInfo("RENAME FILE [" + PathName + "\\" + FileName + "] [" + NewFileName + "]", GTrace.MaskTicket(ticket), Context, SessionData.UserName);
                         }
                         if (bResult)
                         {
@@ -1003,7 +1008,7 @@ namespace Telvovio.WsDms.Engine
 		}
 		public static bool WsCopyFile(System.Web.HttpApplicationState Application, System.Web.HttpContext Context, string ticket, string SrcPathName, string SrcFileName, string DestPathName, string DestFileName, bool CanOverWrite, bool DeleteSource, out string ErrorText)
 		{
-			GTrace.WUsrInfo(GTrace.Date + "[WsCopyFile]", ticket, Context);
+			GTrace.WUsrInfo(GTrace.Date + "[WsCopyFile]", GTrace.MaskTicket(ticket), Context);
 			GTrace.WLPrm("SrcPathName=" + SrcPathName, "SrcFileName=" + SrcFileName, "DestPathName=" + DestPathName, "DestFileName=" + DestFileName, "CanOverWrite=" + CanOverWrite.ToString(), "DeleteSource=" + DeleteSource.ToString());
 			ErrorText = string.Empty;
 			bool bResult = false;
@@ -1029,7 +1034,7 @@ namespace Telvovio.WsDms.Engine
                             bResult = GWsIO.CopyFile(ref SessionData, out _folderSize);
                             if (bResult)
                             {
-                                GLog.WUsrInfo("COPY FILE [" + SrcPathName + "\\" + SrcFileName + "] [" + DestPathName + "\\" + DestFileName + "]", ticket, Context, SessionData.UserName);
+                                GLog.WUsrInfo("COPY FILE [" + SrcPathName + "\\" + SrcFileName + "] [" + DestPathName + "\\" + DestFileName + "]", GTrace.MaskTicket(ticket), Context, SessionData.UserName);
                             }
                             if (bResult)
                             {
@@ -1074,7 +1079,7 @@ namespace Telvovio.WsDms.Engine
 
         public static bool WsDirList(System.Web.HttpApplicationState Application, System.Web.HttpContext Context, string ticket, string PathName, out string[] Dirs, out string ErrorText)
 		{
-			GTrace.WUsrInfo(GTrace.Date + "[WsDirList]", ticket, Context);
+			GTrace.WUsrInfo(GTrace.Date + "[WsDirList]", GTrace.MaskTicket(ticket), Context);
 			GTrace.WLPrm("PathName=" + PathName);
 			ErrorText = string.Empty;
 			Dirs = null;
@@ -1113,7 +1118,7 @@ namespace Telvovio.WsDms.Engine
 		}
 		public static bool WsDirTree(System.Web.HttpApplicationState Application, System.Web.HttpContext Context, string ticket, string PathName, out string[] Dirs, out string ErrorText)
 		{
-			GTrace.WUsrInfo(GTrace.Date + "[WsDirTree]", ticket, Context);
+			GTrace.WUsrInfo(GTrace.Date + "[WsDirTree]", GTrace.MaskTicket(ticket), Context);
 			GTrace.WLPrm("PathName=" + PathName);
 			ErrorText = string.Empty;
 			Dirs = null;
@@ -1152,7 +1157,7 @@ namespace Telvovio.WsDms.Engine
 		}
 		public static bool WsFilesList(System.Web.HttpApplicationState Application, System.Web.HttpContext Context, string ticket, string PathName, out string[] Files, out string ErrorText)
 		{
-			GTrace.WUsrInfo(GTrace.Date + "[WsFilesList]", ticket, Context);
+			GTrace.WUsrInfo(GTrace.Date + "[WsFilesList]", GTrace.MaskTicket(ticket), Context);
 			GTrace.WLPrm("PathName=" + PathName);
 			ErrorText = string.Empty;
 			Files = null;
@@ -1193,7 +1198,7 @@ namespace Telvovio.WsDms.Engine
 
         public static bool WsFilesFindByMeta(System.Web.HttpApplicationState Application, System.Web.HttpContext Context, string ticket, string PathName, string[] query, out string[] Files, out string[] Folders, out string ErrorText)
         {
-            GTrace.WUsrInfo(GTrace.Date + "[WsFilesFindByMeta]", ticket, Context);
+            GTrace.WUsrInfo(GTrace.Date + "[WsFilesFindByMeta]", GTrace.MaskTicket(ticket), Context);
             GTrace.WLPrm("PathName=" + PathName);
             GTrace.WLPrm("query=" + (query == null ? null : query.ToString()));
             Files = new string[0];
@@ -1402,7 +1407,7 @@ namespace Telvovio.WsDms.Engine
                     else
                     {
                         DateTime _d1 = Convert.ToDateTime(strv);
-                        return (_d1.CompareTo(dat) < 0);
+                        return (_d1.CompareTo(dat) > 0);
                     }
                 }
                 else if (query.ToUpper().StartsWith("@ISLATER="))
@@ -1415,7 +1420,7 @@ namespace Telvovio.WsDms.Engine
                     else
                     {
                         DateTime _d1 = Convert.ToDateTime(strv);
-                        return (_d1.CompareTo(dat) > 0);
+                        return (_d1.CompareTo(dat) < 0);
                     }
                 }
             }
@@ -1429,7 +1434,7 @@ namespace Telvovio.WsDms.Engine
         {
             bool bResult = true;
 
-            foreach (string oneq in query)
+            foreach (string oneq in query ?? new string[0]) // bez dotazu vyhovuje kazdy soubor
             {
                 bool _r = EvaluateOneQueryMeta(Application, Context, ticket, onepath, onefile, oneq);
                 bResult =  bResult & _r;
@@ -1441,7 +1446,7 @@ namespace Telvovio.WsDms.Engine
         //files list info
         public static bool WsFilesListInfo(System.Web.HttpApplicationState Application, System.Web.HttpContext Context, string ticket, string PathName, out string[] Files, out long[] Sizes, out DateTime[] Created, out DateTime[] LastModif, out string ErrorText)
 		{
-			GTrace.WUsrInfo(GTrace.Date + "[WsFilesListInfo]", ticket, Context);
+			GTrace.WUsrInfo(GTrace.Date + "[WsFilesListInfo]", GTrace.MaskTicket(ticket), Context);
 			GTrace.WLPrm("PathName=" + PathName);
 			ErrorText = string.Empty;
 			Files = null;
@@ -1454,16 +1459,24 @@ namespace Telvovio.WsDms.Engine
 			GWsSessionData SessionData = GWsSession.GetSession(Application, ticket);
 			if (SessionData != null)
 			{
-				if(GWsIO.CheckPathName(PathName,false,""))
+				if (!SessionData.UploadOnly)
 				{
-					SessionData.CurrentCommandType = GWsSessionData.CommandType.FilesList;
-					SessionData.PathName = PathName;
-					bResult = GWsIO.FilesListInfo(ref SessionData, out Files, out Sizes, out Created, out LastModif, out ErrorText);
-					GWsSession.UpdateSession(Application, ticket, SessionData);
+					if(GWsIO.CheckPathName(PathName,false,""))
+					{
+						SessionData.CurrentCommandType = GWsSessionData.CommandType.FilesList;
+						SessionData.PathName = PathName;
+						bResult = GWsIO.FilesListInfo(ref SessionData, out Files, out Sizes, out Created, out LastModif, out ErrorText);
+						GWsSession.UpdateSession(Application, ticket, SessionData);
+					}
+					else
+					{
+						ErrorText = "Nepovolený adeeář";
+						bResult = false;
+					}
 				}
 				else
 				{
-					ErrorText = "Nepovolený adeeář";
+					ErrorText = "Nepovolená operace";
 					bResult = false;
 				}
 			}
@@ -1479,7 +1492,7 @@ namespace Telvovio.WsDms.Engine
         //files exists
         public static bool WsFileExists(System.Web.HttpApplicationState Application, System.Web.HttpContext Context, string ticket, string PathName, string FileName, out string ErrorText)
 		{
-			GTrace.WUsrInfo(GTrace.Date + "[WsFileExists]", ticket, Context);
+			GTrace.WUsrInfo(GTrace.Date + "[WsFileExists]", GTrace.MaskTicket(ticket), Context);
 			GTrace.WLPrm("PathName=" + PathName, "FileName=" + FileName);
 			ErrorText = string.Empty;
 			bool bResult = false;
@@ -1521,7 +1534,7 @@ namespace Telvovio.WsDms.Engine
 		//traces
 		public static bool WsSetTrace(System.Web.HttpApplicationState Application, System.Web.HttpContext Context, string ticket, bool TraceStatus, out string ErrorText)
 		{
-			GTrace.WUsrInfo(GTrace.Date + "[WsSetTrace]", ticket, Context);
+			GTrace.WUsrInfo(GTrace.Date + "[WsSetTrace]", GTrace.MaskTicket(ticket), Context);
 			GTrace.WLPrm("TraceStatus=" + TraceStatus.ToString());
 			ErrorText = string.Empty;
 			bool bResult = false;
@@ -1550,7 +1563,7 @@ namespace Telvovio.WsDms.Engine
 		}
 		public static bool WsGetTracesList(System.Web.HttpApplicationState Application, System.Web.HttpContext Context, string ticket, out string[] TraceFiles, out string ErrorText)
 		{
-			GTrace.WUsrInfo(GTrace.Date + "[WsGetTracesList]", ticket, Context);
+			GTrace.WUsrInfo(GTrace.Date + "[WsGetTracesList]", GTrace.MaskTicket(ticket), Context);
 			TraceFiles = null;
 			ErrorText = string.Empty;
 			bool bResult = false;
@@ -1578,9 +1591,10 @@ namespace Telvovio.WsDms.Engine
 		}
 		public static bool WsDownloadTraceStart(System.Web.HttpApplicationState Application, System.Web.HttpContext Context, string ticket,string FileName, out string ErrorText)
 		{
-			GTrace.WUsrInfo(GTrace.Date + "[WsDownloadTraceStart]", ticket, Context);
+			GTrace.WUsrInfo(GTrace.Date + "[WsDownloadTraceStart]", GTrace.MaskTicket(ticket), Context);
 			GTrace.WLPrm("FileName=" + FileName);
 			ErrorText = string.Empty;
+			bool bResult = false;
 			string ErrorText1 = "";
 			GWsSession.ClearOldSessions(Application, out ErrorText1, false);
 			GWsSessionData SessionData = GWsSession.GetSession(Application, ticket);
@@ -1594,6 +1608,7 @@ namespace Telvovio.WsDms.Engine
                     SessionData.FileName = FileName;
                     SessionData.DownloadSegment = 0;
                     GWsSession.UpdateSession(Application, ticket, SessionData);
+                    bResult = true;
                 }
                 else
                 {
@@ -1604,11 +1619,11 @@ namespace Telvovio.WsDms.Engine
 			{
 				ErrorText = "Není aktivní spojení pro vstupenku : " + ticket;
 			}
-			return true;
+			return bResult;
 		}
 		public static bool WsDownloadTraceNext(System.Web.HttpApplicationState Application, System.Web.HttpContext Context, string ticket, out byte[] data, out bool LastData, out string ErrorText)
 		{
-			GTrace.WUsrInfo(GTrace.Date + "[WsDownloadTraceNext]", ticket, Context);
+			GTrace.WUsrInfo(GTrace.Date + "[WsDownloadTraceNext]", GTrace.MaskTicket(ticket), Context);
 			ErrorText = string.Empty;
 			data = null;
 			LastData = true;
@@ -1643,7 +1658,7 @@ namespace Telvovio.WsDms.Engine
 
 		public static bool WsFileInfo(System.Web.HttpApplicationState Application, System.Web.HttpContext Context,string ticket,string PathName,string FileName, out long Size, out DateTime CreatedDate, out DateTime LastModifDate,out string GorCrc, out string ErrorText)
 		{
-			GTrace.WUsrInfo(GTrace.Date + "[WsFileInfo]", ticket, Context);
+			GTrace.WUsrInfo(GTrace.Date + "[WsFileInfo]", GTrace.MaskTicket(ticket), Context);
 			GTrace.WLPrm("PathName=" + PathName, "FileName=" + FileName);
 			ErrorText = string.Empty;
 			Size = 0;
@@ -1687,7 +1702,7 @@ namespace Telvovio.WsDms.Engine
 		}
 		public static byte[]  WsFileContent(System.Web.HttpApplicationState Application, System.Web.HttpContext Context,string ticket,string PathName,string FileName, out string ErrorText)
 		{
-			GTrace.WUsrInfo(GTrace.Date + "[WsFileContent]", ticket, Context);
+			GTrace.WUsrInfo(GTrace.Date + "[WsFileContent]", GTrace.MaskTicket(ticket), Context);
 			GTrace.WLPrm("PathName=" + PathName, "FileName=" + FileName);
 			byte[] res = new byte[0];
 			ErrorText = string.Empty;
@@ -1696,18 +1711,25 @@ namespace Telvovio.WsDms.Engine
 			GWsSessionData SessionData = GWsSession.GetSession(Application, ticket);
 			if (SessionData != null)
 			{
-				if (GWsIO.CheckPathName(PathName,false,""))
+				if (!SessionData.UploadOnly)
 				{
-					SessionData.CurrentCommandType = GWsSessionData.CommandType.FileContent;
-					SessionData.PathName = PathName;
-					SessionData.FileName = FileName;
-					res = GWsIO.FileContent(ref SessionData);
-					GWsSession.UpdateSession(Application, ticket, SessionData);
+					if (GWsIO.CheckPathName(PathName,false,""))
+					{
+						SessionData.CurrentCommandType = GWsSessionData.CommandType.FileContent;
+						SessionData.PathName = PathName;
+						SessionData.FileName = FileName;
+						res = GWsIO.FileContent(ref SessionData);
+						GWsSession.UpdateSession(Application, ticket, SessionData);
+					}
+					else
+					{
+						ErrorText = "Nepovolený adeeář";
+						res = new byte[0];
+					}
 				}
 				else
 				{
-					ErrorText = "Nepovolený adeeář";
-					res = new byte[0];
+					ErrorText = "Nepovolená operace";
 				}
 			}
 			else
@@ -1718,7 +1740,7 @@ namespace Telvovio.WsDms.Engine
 		}
 		public static bool WsFilesInfoList(System.Web.HttpApplicationState Application, System.Web.HttpContext Context, string ticket, string PathName, string FilesFilter, out string[] Files, out long[] Size, out DateTime[] CreatedDate, out DateTime[] LastModifDate, out string[] GorCrc, out string ErrorText)
 		{
-			GTrace.WUsrInfo(GTrace.Date + "[WsFilesInfoList]", ticket, Context);
+			GTrace.WUsrInfo(GTrace.Date + "[WsFilesInfoList]", GTrace.MaskTicket(ticket), Context);
 			GTrace.WLPrm("PathName=" + PathName, "FilesFilter=" + FilesFilter);
 			ErrorText = string.Empty;
 			Files = null;
@@ -1762,7 +1784,7 @@ namespace Telvovio.WsDms.Engine
 		}
 		public static bool WsDirDelete(System.Web.HttpApplicationState Application, System.Web.HttpContext Context, string ticket,string PathName, bool CanRecursiveDelete,out string ErrorText)
 		{
-			GTrace.WUsrInfo(GTrace.Date + "[WsDirDelete]", ticket, Context);
+			GTrace.WUsrInfo(GTrace.Date + "[WsDirDelete]", GTrace.MaskTicket(ticket), Context);
 			GTrace.WLPrm("PathName=" + PathName, "CanRecursiveDelete=" + CanRecursiveDelete.ToString());
 			ErrorText = string.Empty;
 			bool bResult = false;
@@ -1782,7 +1804,7 @@ namespace Telvovio.WsDms.Engine
                         bResult = GWsIO.DirDelete(ref SessionData, out _folderSize);
                         if (bResult)
                         {
-                            GLog.WUsrInfo("DELETE DIR [" + PathName + "]", ticket, Context, SessionData.UserName);
+                            GLog.WUsrInfo("DELETE DIR [" + PathName + "]", GTrace.MaskTicket(ticket), Context, SessionData.UserName);
                         }
                         if (bResult)
 						{
@@ -1814,7 +1836,7 @@ namespace Telvovio.WsDms.Engine
 		}
 		public static bool WsDirMove(System.Web.HttpApplicationState Application, System.Web.HttpContext Context, string ticket, string SrcPathName,string DestPathName, out string ErrorText)
 		{
-			GTrace.WUsrInfo(GTrace.Date + "[WsDirMove]", ticket, Context);
+			GTrace.WUsrInfo(GTrace.Date + "[WsDirMove]", GTrace.MaskTicket(ticket), Context);
 			GTrace.WLPrm("SrcPathName=" + SrcPathName, "DestPathName=" + DestPathName);
 			ErrorText = string.Empty;
 			bool bResult = false;
@@ -1833,7 +1855,7 @@ namespace Telvovio.WsDms.Engine
                         bResult = GWsIO.DirMove(ref SessionData);
                         if (bResult)
                         {
-                            GLog.WUsrInfo("MOVE DIR [" + SrcPathName + "] [" + DestPathName + "]", ticket, Context, SessionData.UserName);
+                            GLog.WUsrInfo("MOVE DIR [" + SrcPathName + "] [" + DestPathName + "]", GTrace.MaskTicket(ticket), Context, SessionData.UserName);
                         }
                         if (bResult)
 						{
@@ -1865,7 +1887,7 @@ namespace Telvovio.WsDms.Engine
 		}
 		public static bool WsGetAllFilesInfo(System.Web.HttpApplicationState Application, System.Web.HttpContext Context, string ticket, string PathName, bool Recursive, out string[] Files, out string[] Dirs, out long[] Size, out DateTime[] CreatedDate, out DateTime[] LastModifDate, out string[] GorCrc, out string ErrorText)
 		{
-			GTrace.WUsrInfo(GTrace.Date + "[WsGetAllFilesInfo]", ticket, Context);
+			GTrace.WUsrInfo(GTrace.Date + "[WsGetAllFilesInfo]", GTrace.MaskTicket(ticket), Context);
 			GTrace.WLPrm("PathName=" + PathName, "Recursive=" + Recursive.ToString());
 			ErrorText = string.Empty;
 			bool bResult = false;
@@ -1910,7 +1932,7 @@ namespace Telvovio.WsDms.Engine
 		}
 		public static bool WsDirMake(System.Web.HttpApplicationState Application, System.Web.HttpContext Context, string ticket,string PathName, out string ErrorText)
 		{
-			GTrace.WUsrInfo(GTrace.Date + "[WsDirMake]", ticket, Context);
+			GTrace.WUsrInfo(GTrace.Date + "[WsDirMake]", GTrace.MaskTicket(ticket), Context);
 			GTrace.WLPrm("PathName=" + PathName);
 			ErrorText = string.Empty;
 			bool bResult = false;
@@ -1934,7 +1956,7 @@ namespace Telvovio.WsDms.Engine
 						if(bResult)
 						{
 							GTrace.WL(GTrace.Time + "     - DIR CREATED[" + PathName + "]");
-							GLog.WUsrInfo("DIR CREATED [" + PathName + "]", ticket, Context, SessionData.UserName);
+							GLog.WUsrInfo("DIR CREATED [" + PathName + "]", GTrace.MaskTicket(ticket), Context, SessionData.UserName);
 						}
 						else
 						{
@@ -1978,7 +2000,7 @@ namespace Telvovio.WsDms.Engine
             try
             {
 
-                GTrace.WUsrInfo(GTrace.Date + "[WsFullTextSearch]", ticket, Context);
+                GTrace.WUsrInfo(GTrace.Date + "[WsFullTextSearch]", GTrace.MaskTicket(ticket), Context);
                 GTrace.WLPrm("PathName=" + PathName);
                 ErrorText = string.Empty;
                 System.Data.DataTable res = null;
@@ -2030,7 +2052,7 @@ namespace Telvovio.WsDms.Engine
 
         public static System.Data.DataTable WsFullTextExpressionSearch(System.Web.HttpApplicationState Application, System.Web.HttpContext Context, string ticket, string PathName, string Expression, out string ErrorText)
         {
-            GTrace.WUsrInfo(GTrace.Date + "[WsFullTextExpressionSearch]", ticket, Context);
+            GTrace.WUsrInfo(GTrace.Date + "[WsFullTextExpressionSearch]", GTrace.MaskTicket(ticket), Context);
             GTrace.WLPrm("PathName=" + PathName);
             ErrorText = string.Empty;
             System.Data.DataTable res = null;
@@ -2077,7 +2099,7 @@ namespace Telvovio.WsDms.Engine
         public static bool WsSetMetadata(System.Web.HttpApplicationState Application, System.Web.HttpContext Context,string ticket, string PathName, string Filename, string SystemMetadata, string CustomMetadata, out string ErrorText)
 		{
 			ErrorText = "";
-			GTrace.WUsrInfo(GTrace.Date + "[WsSetMetadata]", ticket, Context);
+			GTrace.WUsrInfo(GTrace.Date + "[WsSetMetadata]", GTrace.MaskTicket(ticket), Context);
 			GTrace.WLPrm("PathName=" + PathName);
 			GTrace.WLPrm("Filename=" + Filename);
 			GTrace.WLPrm("SystemMetadata=" + SystemMetadata);
@@ -2162,7 +2184,7 @@ namespace Telvovio.WsDms.Engine
 			SystemMetadata = "";
 			CustomMetadata = "";
 			ErrorText = "";
-			GTrace.WUsrInfo(GTrace.Date + "[WsGetMetadata]", ticket, Context);
+			GTrace.WUsrInfo(GTrace.Date + "[WsGetMetadata]", GTrace.MaskTicket(ticket), Context);
 			GTrace.WLPrm("PathName=" + PathName);
 			GTrace.WLPrm("Filename=" + Filename);
 			string ErrorText1 = "";
