@@ -6,14 +6,13 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using Telvovio.WsDms.Common;
 using Telvovio.Security.Service;
-using Convert = System.Convert;
 namespace Telvovio.WsDms.Engine
 {
     public class GWsSession
     {
         public const string C_SESSIONOBJECTNAME = "WsDmsSessionObject";
         public const string C_TMPCONNECTTICKETNAME = "WsDmsTenpConnectTicket";
-        public static bool CreateSessionFromHello(HttpApplicationState Context, HttpContext HttpCon, string LoginData, out string CriptedTicket, out string PlainTicket, out string Username, out string ErrTextArg)
+        public static bool CreateSessionFromHello(HttpApplicationState Application, HttpContext HttpCon, string LoginData, out string CriptedTicket, out string PlainTicket, out string Username, out string ErrTextArg)
         {
             CriptedTicket = string.Empty;
             PlainTicket = string.Empty;
@@ -43,7 +42,7 @@ namespace Telvovio.WsDms.Engine
             }
             if (bOK)
             {
-                helloData = GWsSession.GetHelloData(Context, sVerificaton);
+                helloData = GWsSession.GetHelloData(Application, sVerificaton);
                 bOK = helloData != null;
                 if (!bOK)
                 {
@@ -96,7 +95,7 @@ namespace Telvovio.WsDms.Engine
             {
                 //check user
                 string sCheckError = string.Empty;
-                bOK = GWsSession.CheckUser(Context, sUserName, "", null, UserCert, gc, out sCheckError);
+                bOK = GWsSession.CheckUser(Application, sUserName, "", null, UserCert, gc, out sCheckError);
                 if (!bOK)
                 {
                     sErrText = "Chyba při napojení : " + sCheckError;
@@ -113,9 +112,9 @@ namespace Telvovio.WsDms.Engine
             if (bOK)
             {
                 string sPlainTicket;
-                string sRelative;
+                string sCriptedTicket;
                 //generate crytok
-                GWsSession.GenerateTicket(UserCert, out sPlainTicket, out sRelative);
+                GWsSession.GenerateTicket(UserCert, out sPlainTicket, out sCriptedTicket);
 
                 //create session id
                 string sSessionID = GWsSession.CreateSessionName(sPlainTicket);
@@ -133,9 +132,9 @@ namespace Telvovio.WsDms.Engine
                 sessData.ActiveOperationEnabled = sessData.CurrentConfig.MainActiveOperation;
 
                 //save session
-                Context.Add(sSessionID, sessData);
+                Application.Add(sSessionID, sessData);
                 //return data
-                CriptedTicket = sRelative;
+                CriptedTicket = sCriptedTicket;
                 PlainTicket = sPlainTicket;
             }
 
@@ -148,7 +147,6 @@ namespace Telvovio.WsDms.Engine
             PlainTicket = string.Empty;
             string sErrText = string.Empty;
             bool bOK = true;
-            string sVerificaton = string.Empty;
             string sUserName = string.Empty;
             GCertificate UserCert = null;
             string sValidationError = string.Empty;
@@ -226,9 +224,9 @@ namespace Telvovio.WsDms.Engine
             if (bOK)
             {
                 string sPlainTicket;
-                string sRelative;
+                string sCriptedTicket;
                 //generate crytok
-                GWsSession.GenerateTicket(UserCert, out sPlainTicket, out sRelative);
+                GWsSession.GenerateTicket(UserCert, out sPlainTicket, out sCriptedTicket);
 
                 //create session id
                 string sSessionID = GWsSession.CreateSessionName(sPlainTicket);
@@ -256,10 +254,9 @@ namespace Telvovio.WsDms.Engine
             return bOK;
         }
 
-        public static bool CreateSessionPlain(HttpApplicationState Context, HttpContext HttpCon, string sLogin, string sPass, out string Ticket, out string ErrText)
+        public static bool CreateSessionPlain(HttpApplicationState Application, HttpContext HttpCon, string sLogin, string sPass, out string Ticket, out string ErrText)
         {
             bool bOK = true;
-            string sCheckError = string.Empty;
             Ticket = string.Empty;
             ErrText = string.Empty;
 
@@ -280,7 +277,7 @@ namespace Telvovio.WsDms.Engine
             {
                 //check user
                 string sCheckErr = string.Empty;
-                bOK = GWsSession.CheckUser(Context, sLogin, sPass, null, null, gc, out sCheckErr);
+                bOK = GWsSession.CheckUser(Application, sLogin, sPass, null, null, gc, out sCheckErr);
                 if (!bOK)
                 {
                     ErrText = "Chyba při napojení : " + sCheckErr;
@@ -329,7 +326,7 @@ namespace Telvovio.WsDms.Engine
                 sessData.ActiveOperationEnabled = gc.MainActiveOperation;
 
                 //save session
-                Context.Add(sSessionID, sessData);
+                Application.Add(sSessionID, sessData);
 
                 //return data
                 Ticket = sTicket;
@@ -338,10 +335,9 @@ namespace Telvovio.WsDms.Engine
             return bOK;
         }
 
-        public static bool CreateSessionPlainSMSTicket(HttpApplicationState Context, HttpContext HttpCon, string sLogin, string sPass, string SMSTicket, out string Ticket, out string ErrText)
+        public static bool CreateSessionPlainSMSTicket(HttpApplicationState Application, HttpContext HttpCon, string sLogin, string sPass, string SMSTicket, out string Ticket, out string ErrText)
         {
             bool bOK = true;
-            string sCheckError = string.Empty;
             Ticket = string.Empty;
             ErrText = string.Empty;
 
@@ -370,7 +366,7 @@ namespace Telvovio.WsDms.Engine
             {
                 //check user
                 string sCheckErr = string.Empty;
-                bOK = GWsSession.CheckUser(Context, sLogin, sPass, SMSTicket, null, gc, out sCheckErr);
+                bOK = GWsSession.CheckUser(Application, sLogin, sPass, SMSTicket, null, gc, out sCheckErr);
                 if (!bOK)
                 {
                     ErrText = "Chyba při napojení : " + sCheckErr;
@@ -420,7 +416,7 @@ namespace Telvovio.WsDms.Engine
                 sessData.ActiveOperationEnabled = gc.MainActiveOperation;
 
                 //save session
-                Context.Add(sSessionID, sessData);
+                Application.Add(sSessionID, sessData);
 
                 //return data
                 Ticket = sTicket;
@@ -429,10 +425,9 @@ namespace Telvovio.WsDms.Engine
             return bOK;
         }
 
-        public static bool CreateSMSTicket(HttpApplicationState Context, HttpContext HttpCon, string sLogin, string sPass, out string SMSTicket, out string ErrText)
+        public static bool CreateSMSTicket(HttpApplicationState Application, HttpContext HttpCon, string sLogin, string sPass, out string SMSTicket, out string ErrText)
         {
             bool bOK = true;
-            string sCheckError = string.Empty;
             SMSTicket= string.Empty;
             ErrText = string.Empty;
 
@@ -453,7 +448,7 @@ namespace Telvovio.WsDms.Engine
             {
                 //check user
                 string sCheckErr = string.Empty;
-                bOK = GWsSession.CheckUser(Context, sLogin, sPass, null, null, gc, out sCheckErr);
+                bOK = GWsSession.CheckUser(Application, sLogin, sPass, null, null, gc, out sCheckErr);
                 if (!bOK)
                 {
                     ErrText = "Chyba : " + sCheckErr;
@@ -599,7 +594,7 @@ namespace Telvovio.WsDms.Engine
             return bOK;
         }
 
-        private static bool CheckUser(HttpApplicationState Context, string sUser, string password, string SMSTicket, GCertificate UserCertificate, GCurrentConfig cc, out string sError)
+        private static bool CheckUser(HttpApplicationState Application, string sUser, string password, string SMSTicket, GCertificate UserCertificate, GCurrentConfig cc, out string sError)
         {
             string sPswd = string.Empty;
 
@@ -774,9 +769,9 @@ namespace Telvovio.WsDms.Engine
             }
         }
 
-        public static void EndSession(HttpApplicationState Context, string ticket)
+        public static void EndSession(HttpApplicationState Application, string ticket)
         {
-            GWsSessionData sd = GWsSession.GetSession(Context, ticket);
+            GWsSessionData sd = GWsSession.GetSession(Application, ticket);
             if (sd != null)
             {
                 if (System.IO.File.Exists(sd.TeporaryFile))
@@ -785,14 +780,14 @@ namespace Telvovio.WsDms.Engine
                     System.IO.File.Delete(sd.TeporaryFile);
                 }
             }
-            Context.Remove(GWsSession.CreateSessionName(ticket));
+            Application.Remove(GWsSession.CreateSessionName(ticket));
         }
 
-        public static GWsSessionData GetSession(HttpApplicationState Context, string ticket)
+        public static GWsSessionData GetSession(HttpApplicationState Application, string ticket)
         {
             try
             {
-                return (GWsSessionData)Context[GWsSession.CreateSessionName(ticket)];
+                return (GWsSessionData)Application[GWsSession.CreateSessionName(ticket)];
             }
             catch
             {
@@ -800,11 +795,11 @@ namespace Telvovio.WsDms.Engine
             }
         }
 
-        public static GHelloData GetHelloData(HttpApplicationState Context, string ticket)
+        public static GHelloData GetHelloData(HttpApplicationState Application, string ticket)
         {
             try
             {
-                return (GHelloData)Context[GWsSession.CreateTmpConTicketName(ticket)];
+                return (GHelloData)Application[GWsSession.CreateTmpConTicketName(ticket)];
             }
             catch
             {
@@ -812,15 +807,15 @@ namespace Telvovio.WsDms.Engine
             }
         }
 
-        public static void UpdateSession(HttpApplicationState Context, string ticket, GWsSessionData sessdata)
+        public static void UpdateSession(HttpApplicationState Application, string ticket, GWsSessionData sessdata)
         {
-            Context.Lock();
+            Application.Lock();
             try
             {
                 string sName = GWsSession.CreateSessionName(ticket);
-                Context.Remove(sName);
+                Application.Remove(sName);
                 sessdata.LastAccessAt = DateTime.Now;
-                Context.Add(sName, sessdata);
+                Application.Add(sName, sessdata);
             }
             catch
             {
@@ -828,7 +823,7 @@ namespace Telvovio.WsDms.Engine
             }
             finally
             {
-                Context.UnLock();
+                Application.UnLock();
             }
         }
 
@@ -842,19 +837,19 @@ namespace Telvovio.WsDms.Engine
             return GWsSession.C_TMPCONNECTTICKETNAME + "|" + ticket;
         }
 
-        public static string CreateHelloObject(HttpApplicationState Context, string username)
+        public static string CreateHelloObject(HttpApplicationState Application, string username)
         {
             GHelloData ssd = new GHelloData(username);
-            Context.Add(CreateTmpConTicketName(ssd.HelloString), ssd);
+            Application.Add(CreateTmpConTicketName(ssd.HelloString), ssd);
             return ssd.HelloString;
         }
 
-        public static void DeleteHelloObject(HttpApplicationState Context, string hellostring)
+        public static void DeleteHelloObject(HttpApplicationState Application, string hellostring)
         {
-            Context.Remove(GWsSession.CreateTmpConTicketName(hellostring));
+            Application.Remove(GWsSession.CreateTmpConTicketName(hellostring));
         }
 
-        public static void ClearOldSessions(HttpApplicationState Context, out string strtrace, bool lockApplication = false)
+        public static void ClearOldSessions(HttpApplicationState Application, out string strtrace, bool lockApplication = false)
         {
             strtrace = "";
             try
@@ -869,12 +864,12 @@ namespace Telvovio.WsDms.Engine
                 }
                 if (lockApplication)
                 {
-                    Context.Lock();
+                    Application.Lock();
                 }
-                for (int i = Context.Count - 1; i >= 0; i--)
+                for (int i = Application.Count - 1; i >= 0; i--)
                 {
                     strtrace += "   - [loop " + i.ToString() + ":" + DateTime.Now.ToString("mm:ss.fff ") + "] ";
-                    object oItem = Context[i];
+                    object oItem = Application[i];
                     strtrace += "[step1-" + DateTime.Now.ToString("mm:ss.fff ") + "] ";
                     if (oItem is GWsSessionData)
                     {
@@ -896,12 +891,12 @@ namespace Telvovio.WsDms.Engine
                             //remove session
                             if (lockApplication)
                             {
-                                Context.Remove(ssd.SessionName);
+                                Application.Remove(ssd.SessionName);
                             }
                             else
                             {
                                 //restart clear with lock
-                                GWsSession.ClearOldSessions(Context, out strtrace, true);
+                                GWsSession.ClearOldSessions(Application, out strtrace, true);
                                 return;
                             }
                         }
@@ -919,12 +914,12 @@ namespace Telvovio.WsDms.Engine
                             //remove hello object
                             if (lockApplication)
                             {
-                                Context.Remove(GWsSession.CreateTmpConTicketName(hello.HelloString));
+                                Application.Remove(GWsSession.CreateTmpConTicketName(hello.HelloString));
                             }
                             else
                             {
                                 //restart clear with lock
-                                GWsSession.ClearOldSessions(Context, out strtrace, true);
+                                GWsSession.ClearOldSessions(Application, out strtrace, true);
                                 return;
                             }
                         }
@@ -940,7 +935,7 @@ namespace Telvovio.WsDms.Engine
             {
                 if (lockApplication)
                 {
-                    Context.UnLock();
+                    Application.UnLock();
                 }
             }
         }
@@ -964,7 +959,7 @@ namespace Telvovio.WsDms.Engine
             return auth.Verifi(LoginData, GWsSession.GetRevocationFlag(), GWsSession.GetRevocationMode(), out sData, out maincert, out sError);
         }
 
-        public static System.Data.DataTable GetSessionsInfo(HttpApplicationState Context)
+        public static System.Data.DataTable GetSessionsInfo(HttpApplicationState Application)
         {
             System.Data.DataTable dt = new DataTable("SessionInfoTable");
             object[] oRow = new object[6];
@@ -974,14 +969,14 @@ namespace Telvovio.WsDms.Engine
             dt.Columns.Add("LastAccessAt", typeof(string));
             dt.Columns.Add("RootPath", typeof(string));
             dt.Columns.Add("ActiveOperation", typeof(string));
-            Context.Lock();
+            Application.Lock();
             try
             {
-                for (int i = Context.Count - 1; i >= 0; i--)
+                for (int i = Application.Count - 1; i >= 0; i--)
                 {
-                    if (Context[i] is GWsSessionData)
+                    if (Application[i] is GWsSessionData)
                     {
-                        GWsSessionData ssd = (GWsSessionData)Context[i];
+                        GWsSessionData ssd = (GWsSessionData)Application[i];
                         oRow[0] = ssd.UserName;
                         oRow[1] = ssd.UserAddress;
                         oRow[2] = ssd.CreatedAt.ToString("dd.MM.yy HH:mm:ss");
@@ -994,7 +989,7 @@ namespace Telvovio.WsDms.Engine
             }
             finally
             {
-                Context.UnLock();
+                Application.UnLock();
             }
             return dt;
         }
