@@ -28,7 +28,7 @@ namespace Telvovio.WsDms.Engine
 		//Hello service / OK
 		public static string WsHello()
 		{
-			return "Hello-Telvovio.WsDms.Server-5";
+			return "Hello-Telvovio.WsDms.Server-" + GCurrentConfig.C_VERSION;
 		}
 
 		//Hello service
@@ -47,7 +47,6 @@ namespace Telvovio.WsDms.Engine
 			CriptedTicket = string.Empty;
 			string Ticket = string.Empty;
 			ErrText = string.Empty;
-			string LoginName = string.Empty;
 			string sDs;
 			string sButext;
 			GWsSession.ClearOldSessions(Application, out sButext, false);
@@ -71,7 +70,6 @@ namespace Telvovio.WsDms.Engine
 			CriptedTicket = string.Empty;
 			string Ticket = string.Empty;
 			ErrText = string.Empty;
-			string LoginName = string.Empty;
 			string sBuText;
 			GWsSession.ClearOldSessions(Application, out sBuText, false);
 			if (GWsSession.CreateSessionFromHello(Application, Context, sLoginData, out CriptedTicket, out Ticket, out UserName, out ErrText))
@@ -94,7 +92,6 @@ namespace Telvovio.WsDms.Engine
 			GLog.DeleteOldFiles();
 			PlainTicket = string.Empty;
 			ErrText = string.Empty;
-			string LoginName = string.Empty;
 			string sBuText="";
 			GWsSession.ClearOldSessions(Application, out sBuText, false);
 			if (GWsSession.CreateSSLSession(Application, Context, sDeviceID, out PlainTicket,out ErrText))
@@ -118,7 +115,6 @@ namespace Telvovio.WsDms.Engine
 			GLog.DeleteOldFiles();
 			Ticket = string.Empty;
 			ErrText = string.Empty;
-			string LoginName = string.Empty;
 			GTrace.WL(GTrace.Time + "     - GWsSession.ClearOldSessions");
 			string sBuText;
 			GWsSession.ClearOldSessions(Application, out sBuText, false);
@@ -145,7 +141,6 @@ namespace Telvovio.WsDms.Engine
 			GLog.DeleteOldFiles();
 			Ticket = string.Empty;
 			ErrText = string.Empty;
-			string LoginName = string.Empty;
 			string sBuText;
 			GWsSession.ClearOldSessions(Application, out sBuText, false);
 

@@ -135,15 +135,12 @@ namespace Telvovio.WsDms.Engine
 
         public static GCurrentConfig Create(string sUserName, string configfilename)
         {
-            GCurrentConfig cc = new GCurrentConfig();
-            cc.ConfigFileName = configfilename;
             GMainWsdmsConfig cfg = new GMainWsdmsConfig(configfilename);
             return Create(sUserName, cfg);
         }
 
         public static GCurrentConfig Create(string sUserName = null)
         {
-            GCurrentConfig cc = new GCurrentConfig();
             GMainWsdmsConfig cfg = new GMainWsdmsConfig();
             return Create(sUserName, cfg);
         }

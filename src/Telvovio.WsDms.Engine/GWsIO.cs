@@ -1755,7 +1755,6 @@ namespace Telvovio.WsDms.Engine
             if (SessionData.PathName.Trim().Length > 0)
             {
                 string actulDirName = AddBSlash(SessionData.UserRootPath) + SessionData.PathName;
-                bool recursive = SessionData.RecursiveDelete;
 
                 if (!Directory.Exists(actulDirName))
                 {
