@@ -164,9 +164,9 @@ namespace Telvovio.WsDms.Engine
 			GLog.DeleteOldFiles();
 			string sBuText;
 			GWsSession.ClearOldSessions(Application, out sBuText, false);
-			string Is;
+			string sSmsTicket;
 			ErrText = string.Empty;
-			if (GWsSession.CreateSMSTicket(Application, Context, sLogin, sPass, out Is, out ErrText))
+			if (GWsSession.CreateSMSTicket(Application, Context, sLogin, sPass, out sSmsTicket, out ErrText))
 			{
 				GTrace.WL("\tSMS TICKET CREATED AND SENDED");
 				return true;
@@ -745,15 +745,15 @@ namespace Telvovio.WsDms.Engine
 			{
                 if (!SessionData.UploadOnly)
                 {
-                    int _sChunk = SessionData.CurrentConfig.ChunkDownloadSize;
-                    if ((_sChunk > 0) && (_sChunk < 21))
+                    int _nChunk = SessionData.CurrentConfig.ChunkDownloadSize;
+                    if ((_nChunk > 0) && (_nChunk < 21))
                     {
-                        _sChunk = _sChunk * 1024 * 1024;
+                        _nChunk = _nChunk * 1024 * 1024;
                     }
                     else
-                        _sChunk = 2097152;
+                        _nChunk = 2097152;
 
-                    bResult = GWsIO.GetDataNext(SessionData, position, _sChunk, out data);
+                    bResult = GWsIO.GetDataNext(SessionData, position, _nChunk, out data);
                     GWsSession.UpdateSession(Application, ticket, SessionData);
                 }
                 else

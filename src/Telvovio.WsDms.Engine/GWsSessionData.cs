@@ -17,7 +17,7 @@ namespace Telvovio.WsDms.Engine
         private String m_sNewPathName = String.Empty;
         private String m_sNewFileName = String.Empty;
 
-        private long   m_sFileSize = 0;                     // pomocny cislo
+        private long   m_nFileSize = 0;                     // pomocny cislo
 
         private String m_sTeporaryFile = String.Empty;
         private String m_sTeporaryFolder = String.Empty;
@@ -147,9 +147,9 @@ namespace Telvovio.WsDms.Engine
         {
             get
             {
-                return m_sFileSize;
+                return m_nFileSize;
             }
-            set { m_sFileSize = value; }
+            set { m_nFileSize = value; }
         }
 
         public bool CanOverWrite
